@@ -1,0 +1,70 @@
+using System;
+using OblaLio.Modeler;
+using OblaLio.Geometry;
+using OblaLio.Settings;
+using Point3D = OblaLio.Geometry.Point3D;
+using Vector3D = OblaLio.Geometry.Vector;
+using System.Collections.Generic;
+using System.Collections;
+
+#region Vertex that stores symmetry member of all other VertexWithSymmetryPlane objects
+// A class containing Vertex with SymmetryPlane member
+class VertexWithSymmetryPlane
+{
+    public OblaLio.Geometry.IPlane symmetryPlane = null;
+    public IVertex Vertex;
+    public VertexWithSymmetryPlane(OblaLio.Geometry.IPlane symmetryPlane, IVertex v)
+    {
+        this.symmetryPlane = symmetryPlane;
+        this.Vertex = v;
+    }
+}
+
+// A comparer for the class VertexWithSymmetryPlane 
+class SymmetryComparer : IEqualityComparer<VertexWithSymmetryPlane>
+{
+    /// <summary>
+    /// Two vertices match when their projections onto the symmetry plane lie within FitTolerance,
+    /// so a point and its mirror image compare equal. Only v1's plane is used.
+    /// </summary>
+    public virtual bool Equals(VertexWithSymmetryPlane v1, VertexWithSymmetryPlane v2)
+    {
+        bool isEqual = false;
+        OblaLio.Geometry.Point3D pt1 = v1.Vertex.Position;
+        OblaLio.Geometry.Point3D pt2 = v2.Vertex.Position;
+
+        Point3D origin = v1.symmetryPlane.Origin;
+        Direction normal = v1.symmetryPlane.Direction;
+
+        Vector3D tmp1 = pt1 - origin;
+        Vector3D tmp2 = pt2 - origin;
+
+        Double proj_pt1_onto_normal = OblaLio.Geometry.Vector.Dot(normal, tmp1);
+        Double proj_pt2_onto_normal = OblaLio.Geometry.Vector.Dot(normal, tmp2);
+
+        // Removes the component along the normal, leaving the foot of the point on the plane. With
+        // origin at zero and normal +Z, (1,2,5) and (1,2,-5) both project to (1,2,0).
+        Vector3D normalUV1 = normal * proj_pt1_onto_normal;
+        Point3D tmpPoint1 = pt1 - normalUV1;
+
+        Vector3D normalUV2 = normal * proj_pt2_onto_normal;
+        Point3D tmpPoint2 = pt2 - normalUV2;
+
+        Double distance = OblaLio.Geometry.Point3D.GetDistanceOfTwoPoints(tmpPoint1, tmpPoint2);
+        if (distance < OblaLio.Geometry.Accuracy.FitTolerance)
+        {
+            isEqual = true;
+        }
+        return isEqual;
+    }
+
+    /// <summary>
+    /// Hashes the vertex itself, so mirrored vertices usually land in different buckets and set
+    /// lookups may not reach Equals for them.
+    /// </summary>
+    public virtual int GetHashCode(VertexWithSymmetryPlane v)
+    {
+        return v.Vertex.GetHashCode();
+    }
+}
+#endregion
