@@ -215,7 +215,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual Key<IFace> Key
   {
-    get { var key = new Key<IFace>(m_faceId, ModelerImplementation.SubDiv); return key; }
+    get { var key = new Key<IFace>(m_faceId, ModelerImplementation.SubD); return key; }
   }
 
   public virtual IFaceGeometry Geometry
@@ -716,7 +716,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   public virtual Key<ITopology> ITopology_Key
   {
     [return: MarshalAs(UnmanagedType.Struct)]
-    get { var key = new Key<ITopology>(m_faceId, ModelerImplementation.SubDiv); return key; }
+    get { var key = new Key<ITopology>(m_faceId, ModelerImplementation.SubD); return key; }
   }
 
   /// <summary>
@@ -776,7 +776,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual void SetAttribute(AttributeType type, string value)
   {
-    if (type == AttributeType.NominalId)
+    if (type == AttributeType.NominalID)
     {
       this.m_NominalID = value;
     }
@@ -788,7 +788,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual string GetAttribute(AttributeType type)
   {
-    if (type == AttributeType.NominalId)
+    if (type == AttributeType.NominalID)
     {
       return this.m_NominalID;
     }

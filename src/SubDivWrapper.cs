@@ -59,12 +59,15 @@ class SymmetryComparer : IEqualityComparer<VertexWithSymmetryPlane>
     }
 
     /// <summary>
-    /// Hashes the vertex itself, so mirrored vertices usually land in different buckets and set
-    /// lookups may not reach Equals for them.
+    /// Hashes the vertex's foot on the symmetry plane, rounded to a grid coarser than FitTolerance,
+    /// so a vertex and its mirror image share a hash and lookups reach Equals for them.
     /// </summary>
     public virtual int GetHashCode(VertexWithSymmetryPlane v)
     {
-        return v.Vertex.GetHashCode();
+        Direction normal = v.symmetryPlane.Direction;
+        Point3D foot = v.Vertex.Position - normal * OblaLio.Geometry.Vector.Dot(normal, v.Vertex.Position - v.symmetryPlane.Origin);
+        double grid = OblaLio.Geometry.Accuracy.FitTolerance * 1000;
+        return HashCode.Combine(Math.Round(foot.X / grid), Math.Round(foot.Y / grid), Math.Round(foot.Z / grid));
     }
 }
 #endregion

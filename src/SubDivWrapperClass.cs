@@ -174,7 +174,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     /// </summary>
     public virtual double Precision { get => 0; set => throw new System.NotImplementedException("SubDivEdgeWrapper::Precision::set Not implemented for SubDivEdgeWrapper"); }
     public virtual bool IsSeam => false;
-    public virtual bool IsSmooth
+    public virtual unsafe bool IsSmooth
     {
         get
         {
@@ -196,7 +196,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     public virtual bool IsDegenerate => false;
     public virtual bool IsReversed => false;
     public virtual bool HasCurve => true;
-    public virtual EdgeConvexity Convexity
+    public virtual unsafe EdgeConvexity Convexity
     {
         get
         {
@@ -228,7 +228,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
         {
             // Built fresh on each call from the stored id, so two reads of the key compare by
             // value, not by reference.
-            Key<IEdge> key = new Key<IEdge>(this.m_edgeId, ModelerImplementation.SubDivWrapper);
+            Key<IEdge> key = new Key<IEdge>(this.m_edgeId, ModelerImplementation.SubD);
             return key;
         }
     }
@@ -245,7 +245,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     {
         throw new System.NotImplementedException("SubDivEdgeWrapper::IEdge_TryGetExtremePoint Not implemented for SubDivEdgeWrapper");
     }
-    public virtual ICurve Curve { set => throw new System.NotImplementedException("SubDivEdgeWrapper::Curve::set Not implemented for SubDivEdgeWrapper"); }
+    public virtual ICurve Curve { get => curve ??= CurveCreateTransformedCopy(Matrix.Identity); set => throw new System.NotImplementedException("SubDivEdgeWrapper::Curve::set Not implemented for SubDivEdgeWrapper"); }
     public virtual IList<ITrimmedCurve> SubCurves => OblaLio.Collections.EmptyList<ITrimmedCurve>.Default;
     /// <summary>
     /// Assumes Start is a SubDivVertexWrapper. Any other IVertex makes this cast throw
@@ -283,7 +283,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     public virtual IParameterization Parameterization => new Parameterization(ParamForm.Arbitrary, ParamType.Circular, new Bounds<double?>(new double?(0.0), new double?(1.0)));
     public virtual Key<ITopology> get_ITopology_Key()
     {
-        Key<ITopology> key = new Key<ITopology>(this.m_edgeId, ModelerImplementation.SubDivWrapper);
+        Key<ITopology> key = new Key<ITopology>(this.m_edgeId, ModelerImplementation.SubD);
         return key;
     }
     public virtual ITopologyExtreme GetExtreme(IFrame frame)
@@ -445,7 +445,7 @@ internal partial class SubDivVertexWrapper : ISubDivVertex
     }
     public virtual Key<IVertex> get_IVertex_Key()
     {
-        Key<IVertex> key = new Key<IVertex>(this.m_vertexId, ModelerImplementation.SubDivWrapper);
+        Key<IVertex> key = new Key<IVertex>(this.m_vertexId, ModelerImplementation.SubD);
         return key;
     }
     public virtual string DebugToString()
@@ -488,7 +488,7 @@ internal partial class SubDivVertexWrapper : ISubDivVertex
     {
         get
         {
-            Key<ITopology> key = new Key<ITopology>(this.m_vertexId, ModelerImplementation.SubDivWrapper);
+            Key<ITopology> key = new Key<ITopology>(this.m_vertexId, ModelerImplementation.SubD);
 
             return key;
         }

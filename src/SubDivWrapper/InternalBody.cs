@@ -961,6 +961,7 @@ namespace SubDivWrapper
         public virtual bool SetSymmetry(IPlane symmetryPlane)
         {
             m_SubDivBodyWrapperData.SetSymmetryPlane(symmetryPlane);
+            m_SubDivBodyWrapperData.FindSymmetricVertices(Vertices);
             return true;
         }
 
@@ -2616,9 +2617,9 @@ namespace SubDivWrapper
                 // The first argument is 1 when any pair was found, and 0 otherwise.
                 SewHandle ret;
                 if (pairs.Count > 0)
-                    ret = new SewHandle(1, 0, pairs, gapWidth);
+                    ret = new SewHandle(1, null, pairs, gapWidth);
                 else
-                    ret = new SewHandle(0, 0, pairs, gapWidth);
+                    ret = new SewHandle(0, null, pairs, gapWidth);
 
                 return ret;
             }

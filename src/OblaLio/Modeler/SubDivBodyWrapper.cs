@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using SubDivWrapper;
 
 namespace OblaLio.Modeler
 {
@@ -91,7 +92,7 @@ namespace OblaLio.Modeler
             {
                 var sdf = new SubDivFaceWrapper(result);
                 data.AddItem(sdf, k);
-                ((IHasAttributes)sdf).SetAttribute(AttributeType.Label, meta1[k]);
+                ((IHasAttributes)sdf).SetAttribute(AttributeType.NominalID, meta1[k]);
             }
             // Edge k is labelled with meta2[k], with the same rule as for faces: meta2 needs an
             // entry for every index of this loop.
@@ -100,7 +101,7 @@ namespace OblaLio.Modeler
 
                 var sde = new SubDivEdgeWrapper(result);
                 data.AddItem(sde, k);
-                ((IHasAttributes)sde).SetAttribute(AttributeType.Label, meta2[k]);
+                ((IHasAttributes)sde).SetAttribute(AttributeType.NominalID, meta2[k]);
             }
             // Vertices get wrappers but no Label attribute.
             for (int k = 0; k < Module1.bzn(sd); k++)

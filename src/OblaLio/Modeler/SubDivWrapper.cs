@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using OblaLio;
+using SubDivWrapper;
 
 #endregion
 
@@ -705,7 +706,7 @@ public class SubDivUndoable : ISubDModeler
   [return: MarshalAs(UnmanagedType.U1)]
   public virtual bool IsAborted()
   {
-    return false;
+    return SubdivWrapperProgress.IsInterrupted();
   }
 
   public virtual int ActiveTarget
