@@ -148,6 +148,7 @@ namespace OblaLio.Modeler
         public BodyWrapper() { }
         public BodyWrapper(ISolidBodyInternal body) { modelerBody = body; }
         public virtual ModelerImplementation ModelerImplementation => ModelerImplementation.UnmanagedCpp;
+        public ISolidBodyInternal ModelerBody => modelerBody;
         public Key<ITopology> Key => new Key<ITopology>(((IBodyInternal)modelerBody).Key.Value, ModelerImplementation);
         public IBody Body => this;
         public ICollection<IFace> Faces => modelerBody.Faces;
