@@ -48,7 +48,8 @@ public sealed unsafe partial class SubDCage
     }
 
     /// <summary>Two faces with the same number of sides are removed and their loops joined by a tube of
-    /// quads; faces between them (in the order given) place a ring at their centroids.</summary>
+    /// quads, each corner to the nearest corner of the other loop that it has no edge to yet; faces
+    /// between them (in the order given) place a ring at their centroids.</summary>
     public bool BridgeFaces(int[] faces)
     {
         if (faces.Length < 2 || faces.Distinct().Count() != faces.Length || faces.Any(f => f < 0 || f >= F.Count)) return false;
@@ -59,9 +60,15 @@ public sealed unsafe partial class SubDCage
         for (int k = 0; k < n; k++)
         {
             double cost = 0;
-            for (int i = 0; i < n; i++) cost += Dist(P[a[i]], P[b[((k - i) % n + n) % n]]);
+            for (int i = 0; i < n; i++)
+            {
+                int m = b[((k - i) % n + n) % n];
+                // a tube edge may not double an edge the cage has
+                cost += faces.Length == 2 && FindEdge(a[i], m) >= 0 ? double.MaxValue : Dist(P[a[i]], P[m]);
+            }
             if (cost < bestCost) { bestCost = cost; best = k; }
         }
+        if (bestCost == double.MaxValue) return false;
         var rings = new List<int[]> { a };
         var ca = Centroid(a);
         for (int j = 1; j + 1 < faces.Length; j++)
