@@ -162,34 +162,18 @@ namespace SubDivWrapper
         {
             unsafe
             {
-                SubDivBodyWrapperData newData = new SubDivBodyWrapperData(m_SubDivBodyWrapperData);
-                Subdivision* subDivPtr = newData.SubDiv();
-                int numFaces = subDivPtr->GetNumFaces();
-                int numEdges = subDivPtr->GetNumEdges();
-                int numVerts = subDivPtr->GetNumVertices();
-
-                delegate*<int, sbyte*, int> progress = null;
                 if (progressTracker != null)
-                {
                     new SubdivWrapperProgress(progressTracker);
-                    progress = &SubdivWrapperProgress.Progress;
-                }
                 IntPtr text = message == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(message);
-                bool success;
                 try
                 {
-                    success = subDivPtr->FitToMesh(FacetPoints(facetBody), facetBody.Triangles.ToArray(), fitTolerance, FitSteps, progress, (sbyte*)text);
+                    return EditCopy(tracker, p => ((Subdivision*)p)->FitToMesh(FacetPoints(facetBody), facetBody.Triangles.ToArray(), fitTolerance, FitSteps,
+                        progressTracker == null ? null : &SubdivWrapperProgress.Progress, (sbyte*)text));
                 }
                 finally
                 {
                     Marshal.FreeHGlobal(text);
                 }
-
-                if (success)
-                    newData.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData);
-                else
-                    newData.Dispose();
-                return success;
             }
         }
 
@@ -198,19 +182,17 @@ namespace SubDivWrapper
         /// </summary>
         public virtual bool SubDLaplace(IFacetBody facetBody, ITracker tracker)
         {
+            bool fitted = false;
             unsafe
             {
-                SubDivBodyWrapperData newData = new SubDivBodyWrapperData(m_SubDivBodyWrapperData);
-                Subdivision* subDivPtr = newData.SubDiv();
-                int numFaces = subDivPtr->GetNumFaces();
-                int numEdges = subDivPtr->GetNumEdges();
-                int numVerts = subDivPtr->GetNumVertices();
-
-                subDivPtr->Laplace();
-                bool fitted = subDivPtr->FitToMesh(FacetPoints(facetBody), facetBody.Triangles.ToArray(), Accuracy.FitTolerance, FitSteps, null, null);
-                newData.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData);
-                return fitted;
+                EditCopy(tracker, p =>
+                {
+                    ((Subdivision*)p)->Laplace();
+                    fitted = ((Subdivision*)p)->FitToMesh(FacetPoints(facetBody), facetBody.Triangles.ToArray(), Accuracy.FitTolerance, FitSteps, null, null);
+                    return true;
+                });
             }
+            return fitted;
         }
 
         private unsafe Point3D CagePosition(int vertexId)

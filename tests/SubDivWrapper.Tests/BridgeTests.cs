@@ -75,6 +75,13 @@ public class BridgeTests : HostTest
         Assert.Contains(other.GetIFaceFromIndex(7), faces);
         Assert.All(faces, f => Assert.Contains(f, other.Faces));
         Assert.False(other.Bridge(new List<IFace> { other.GetIFaceFromIndex(0) }, new Tracker()));
+
+        var through = Cube();
+        var middle = through.GetIFaceFromIndex(2);
+        Assert.True(through.Bridge(new List<IFace> { through.GetIFaceFromIndex(0), middle, through.GetIFaceFromIndex(1) }, new Tracker()));
+        Assert.Equal((12, 12), (through.Faces.Count, through.Vertices.Count));
+        var ring = Enumerable.Range(8, 4).Select(i => Cage(through, through.GetIVertexFromIndex(i)) - new Point3D()).Aggregate((a, b) => a + b) * 0.25;
+        Near(new Point3D(0.5, 0, 0.5), new Point3D() + ring);
     }
 
     [Fact]

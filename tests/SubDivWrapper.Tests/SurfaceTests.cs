@@ -60,6 +60,19 @@ public class SurfaceTests : HostTest
     }
 
     [Fact]
+    public void SemiSharpCreasesPullTheLimitPartWay()
+    {
+        var smooth = Cube();
+        var semi = Cube();
+        semi.CreaseEdges(semi.Edges, 2, new Tracker());
+        double toCorner(SubDivBodyWrapper cube) => Point3D.GetDistanceOfTwoPoints(cube.GetIVertexFromIndex(0).Position, new Point3D(0, 0, 0));
+        Assert.InRange(toCorner(semi), 1e-3, toCorner(smooth) / 2);
+        semi.CreaseEdges(semi.Edges, 0, new Tracker());
+        semi.CreaseVertices(new[] { semi.GetIVertexFromIndex(0) }, 2, new Tracker());
+        Assert.InRange(toCorner(semi), 1e-3, toCorner(smooth) / 2);
+    }
+
+    [Fact]
     public void FaceAndEdgeEvaluation()
     {
         var cube = Cube();
