@@ -210,7 +210,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   }
 
   /// <summary>
-  /// Built from m_faceId with the SubDiv implementation tag, so the key is the same on every call.
+  /// Built from m_faceId with the SubD implementation tag, so the key is the same on every call.
   /// It has the same id as ITopology_Key.
   /// </summary>
   public virtual Key<IFace> Key

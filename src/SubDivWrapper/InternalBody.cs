@@ -956,7 +956,8 @@ namespace SubDivWrapper
         }
 
         /// <summary>
-        /// Sets the plane directly on the current data, with no undo record and no tracker.
+        /// Sets the plane directly on the current data and pairs the vertices across it, with no undo
+        /// record and no tracker.
         /// </summary>
         public virtual bool SetSymmetry(IPlane symmetryPlane)
         {
