@@ -14,8 +14,7 @@ public sealed unsafe partial class SubDCage
         var runs = edges.Select(LaminarRun).ToList();
         foreach (var r in runs)
             foreach (int v in r.Take(2))
-                if (!copy.ContainsKey(v)) copy[v] = -1;
-        foreach (int v in copy.Keys.ToList()) copy[v] = AddVertex(Add(P[v], VertexNormal(v), distance));
+                if (!copy.ContainsKey(v)) copy[v] = AddVertex(Add(P[v], VertexNormal(v), distance));
         foreach (var r in runs) F.Add(new[] { r[1], r[0], copy[r[0]], copy[r[1]] });
         SyncEdges(null);
         return true;
@@ -39,8 +38,7 @@ public sealed unsafe partial class SubDCage
         var lifted = new Dictionary<int, int>();
         foreach (int f in region)
             foreach (int v in F[f])
-                if (!lifted.ContainsKey(v)) lifted[v] = -1;
-        foreach (int v in lifted.Keys.ToList()) lifted[v] = AddVertex(Add(P[v], VertexNormal(v, region.Contains), distance), VC[v]);
+                if (!lifted.ContainsKey(v)) lifted[v] = AddVertex(Add(P[v], VertexNormal(v, region.Contains), distance), VC[v]);
         foreach (int f in region) F[f] = F[f].Select(v => lifted[v]).ToArray();
         foreach (var b in boundary) F.Add(new[] { b[0], b[1], lifted[b[1]], lifted[b[0]] });
         SyncEdges(null);
