@@ -87,8 +87,14 @@ namespace SubDivWrapper
             m_SubDivBodyWrapperData.Update(null, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData, false);
             Subdivision* subDiv = m_SubDivBodyWrapperData.SubDiv();
             var faces = new HashSet<int>();
-            for (int f = numFaces; f < subDiv->GetNumFaces(); f++)
+            for (int f = 0; f < subDiv->GetNumFaces(); f++)
             {
+                // a new face may refill a removed face's id: it is known by a new edge
+                bool isNew = f >= numFaces;
+                for (int i = 0; i < subDiv->GetFaceSize(f); i++)
+                    isNew |= subDiv->GetFaceEdge(f, i) >= numEdges;
+                if (!isNew)
+                    continue;
                 faces.Add(f);
                 for (int i = 0; i < subDiv->GetFaceSize(f); i++)
                 {

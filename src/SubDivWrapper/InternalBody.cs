@@ -2461,8 +2461,8 @@ namespace SubDivWrapper
                             foreach (IEdge newEdge in newEdges)
                             {
                                 int iedge_f = m_SubDivBodyWrapperData.GetEdgeIdFromIEdge(newEdge);
-                                // Only edges whose id is not 1 are reported.
-                                iedge_f -= 1;
+                                // Only edges still in the body (id not -1) are reported.
+                                iedge_f += 1;
                                 if (0 != iedge_f)
                                 {
                                     createEdgeTracker.OnCreateEdge(newEdge);

@@ -47,7 +47,8 @@ public sealed unsafe partial class SubDCage
 
     /// <summary>Two faces with the same number of sides are removed and their loops joined by a tube of
     /// quads, each corner to the nearest corner of the other loop that it has no edge to yet; faces
-    /// between them (in the order given) place a ring at their centroids.</summary>
+    /// between them (in the order given) place a ring at their centroids. A tube quad runs the edge it
+    /// takes over from a removed face the way that face ran it.</summary>
     public bool BridgeFaces(int[] faces)
     {
         if (faces.Length < 2 || faces.Distinct().Count() != faces.Length || faces.Any(f => f < 0 || f >= F.Count)) return false;
@@ -79,7 +80,7 @@ public sealed unsafe partial class SubDCage
             for (int i = 0; i < n; i++)
             {
                 int i1 = (i + 1) % n;
-                F.Add(new[] { rings[r][i1], rings[r][i], rings[r + 1][i], rings[r + 1][i1] });
+                F.Add(new[] { rings[r][i], rings[r][i1], rings[r + 1][i1], rings[r + 1][i] });
             }
         RemoveFaces(new[] { faces[0], faces[faces.Length - 1] });
         SyncEdges(null);

@@ -60,7 +60,7 @@ public class BridgeTests : HostTest
     }
 
     [Fact]
-    public void BridgeTwoOppositeFacesOfACube()
+    public unsafe void BridgeTwoOppositeFacesOfACube()
     {
         var cube = Cube();
         Assert.True(cube.Bridge(new List<IFace> { cube.GetIFaceFromIndex(0), cube.GetIFaceFromIndex(1) }, new Tracker()));
@@ -74,7 +74,18 @@ public class BridgeTests : HostTest
         Assert.True(other.IsClosedBody);
         Assert.Contains(other.GetIFaceFromIndex(7), faces);
         Assert.All(faces, f => Assert.Contains(f, other.Faces));
+        Assert.Equal(other.Faces.Count, faces.Count);
         Assert.False(other.Bridge(new List<IFace> { other.GetIFaceFromIndex(0) }, new Tracker()));
+        foreach (var bridged in new[] { cube, other })
+        {
+            // a consistently oriented cage runs each edge once in each direction
+            var runs = new HashSet<(int, int)>();
+            Subdivision* cage = bridged.GetSubDivBody();
+            for (int f = 0; f < cage->GetNumFaces(); f++)
+                for (int i = 0, n = cage->GetFaceSize(f); i < n; i++)
+                    Assert.True(runs.Add((cage->GetFaceVertex(f, i), cage->GetFaceVertex(f, (i + 1) % n))));
+            Assert.Equal(2 * bridged.Edges.Count, runs.Count);
+        }
 
         var through = Cube();
         var middle = through.GetIFaceFromIndex(2);

@@ -210,6 +210,14 @@ public class CageTests : HostTest
         Undo.DeleteAllMarks(1, true);
         Assert.Equal(0, Undo.GetUndoStream(1).ActiveState);
         Assert.Equal(3f, VertexCrease(cube, cube.GetIVertexFromIndex(1)));
+
+        // an undone change is severed, not freed: the body holds its old data again
+        var undone = Undo.CreateUndoMark();
+        cube.CreaseVertices(new[] { cube.GetIVertexFromIndex(1) }, 5, new Tracker());
+        Undo.GotoMark(undone);
+        Undo.DeleteAllMarks(1, true);
+        Assert.Equal((6, 3f), (cube.Faces.Count, VertexCrease(cube, cube.GetIVertexFromIndex(1))));
+        Assert.Equal(0, Undo.GetUndoStream(1).ActiveState);
     }
 
     [Fact]

@@ -59,6 +59,8 @@ public class ThickenTests : HostTest
         Assert.Equal((2, 7, 6), (target.Faces.Count, target.Edges.Count, target.Vertices.Count));
         Assert.Equal(6, target.GetLaminarEdges().Count);
         Assert.Equal(tracker.Started, tracker.Stopped);
+        Assert.Equal(3, tracker.CreatedEdges.Count);
+        Assert.All(tracker.CreatedEdges, e => Assert.Contains(e, target.Edges));
     }
 
     [Fact]

@@ -71,12 +71,18 @@ public class SubDivUndoStream : IDisposable
     private void DisposeDeltas()
     {
       SubDivDelta subDivDelta1 = this.m_rootAction;
+      // Deltas after the active state were rolled back: they are severed before they are disposed, as
+      // in AddAction, so none frees data that the body holds again.
+      bool rolledBack = false;
       if (subDivDelta1 != null)
       {
         do
         {
           SubDivDelta subDivDelta2 = subDivDelta1;
           subDivDelta1 = subDivDelta1.m_next;
+          if (rolledBack)
+            subDivDelta2.Sever();
+          rolledBack |= subDivDelta2.m_state == this.m_activeState;
           subDivDelta2?.Dispose();
         }
         while (subDivDelta1 != null);
