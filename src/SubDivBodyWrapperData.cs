@@ -171,6 +171,7 @@ public unsafe partial class SubDivBodyWrapperData : IDisposable
         if (null != m_SubDiv)
         {
             m_SubDiv->OnDestroy();
+            m_SubDiv = null;
         }
 
         if (null != m_BVHWrapperSubD)
@@ -178,6 +179,7 @@ public unsafe partial class SubDivBodyWrapperData : IDisposable
             var bvhWrapperSubD = m_BVHWrapperSubD;
             bvhWrapperSubD->OnDestroy();
             delete(bvhWrapperSubD);
+            m_BVHWrapperSubD = null;
         }
     }
 

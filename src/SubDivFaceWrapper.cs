@@ -18,7 +18,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// <summary>
   /// Registry shared by every face in the process, keyed by m_faceId, so a tag can be mapped back
   /// to its face object. Add throws on a duplicate key, which relies on SubDivUndoable.GetNextKey
-  /// never repeating a key. Writers lock on the dictionary itself.
+  /// never repeating a key. Readers and writers lock on the dictionary itself.
   /// </summary>
   internal static Dictionary<int, IFace> tagToIFace = new Dictionary<int, IFace>();
 
@@ -76,7 +76,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   public static IFace GetIFaceFromTag(int key)
   {
     IFace mFace = null;
-    tagToIFace.TryGetValue(key, out mFace);
+    lock (tagToIFace) tagToIFace.TryGetValue(key, out mFace);
     return mFace;
   }
 
@@ -142,7 +142,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
 
   public virtual bool IsNurbs
   {
-    get { return true; }
+    get { return false; }
   }
 
   public virtual bool IsRotational

@@ -73,8 +73,8 @@ public class SubDivLoopWrapper : ILoop
     public virtual bool IsOuter { get { return true; } }
     public virtual bool EdgeIsReversed(IEdge edge) { return false; }
     /// <summary>
-    /// Returns the edge after the given one in Edges order. If the given edge is last or absent, it
-    /// returns the given edge itself, not the first edge, so the loop does not wrap around.
+    /// Returns the edge after the given one in Edges order. The last edge is followed by the first,
+    /// so the loop wraps around; an absent edge returns the given edge itself.
     /// </summary>
     public virtual IEdge GetNextEdge(IEdge edge) {
         bool getNextAndStop = false;
@@ -87,12 +87,12 @@ public class SubDivLoopWrapper : ILoop
             }
             if (result == null)
             {
-                result = edge;
+                result = eOriginal;
             }
             if (edge == eOriginal)
                 getNextAndStop = true;
         }
-        return result;
+        return getNextAndStop ? result : edge;
     }
 
     public virtual IFin GetNextFin(IFin fin) { throw new System.NotImplementedException(); }
@@ -151,9 +151,9 @@ public class SubDivFinWrapper : IFin
         {
             int uniquetag = ((IFace)m_subDivFace).Key.Value;
             int ownertag = ((IEdge)m_subDivEdge).Key.Value;
-            // The fin tag is face tag XOR edge tag, e.g. 12 ^ 5 = 9. Distinct face and edge pairs
-            // can give the same tag, and the value may match an unrelated entity's tag.
-            int finToptag = ownertag ^ uniquetag;
+            // The fin tag pairs the face tag with the edge tag (Cantor pairing), negated so that it
+            // never equals a loop's tag, which is its face tag: distinct pairs give distinct tags.
+            int finToptag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
             Key<ITopology> result = new Key<ITopology>(finToptag, OblaLio.ModelerImplementation.UnmanagedCpp);
             return result;
         }
@@ -180,12 +180,12 @@ public class SubDivFinWrapper : IFin
     public virtual Direction EvaluateOutwardNormalAtProportion(double proportion) { throw new System.NotImplementedException(); }
     public virtual Direction EvaluateOutwardNormalAtParameter(double parameter) { throw new System.NotImplementedException(); }
     /// <summary>
-    /// Uses the same XOR tag as the ITopology key, so both keys of a fin carry the same value.
+    /// Uses the same paired tag as the ITopology key, so both keys of a fin carry the same value.
     /// </summary>
     public virtual Key<IFin> Key { get {
             int uniquetag = ((IFace)m_subDivFace).Key.Value;
             int ownertag = ((IEdge)m_subDivEdge).Key.Value;
-            int finTag = ownertag ^ uniquetag;
+            int finTag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
             Key<IFin> result = new Key<IFin>(finTag, OblaLio.ModelerImplementation.UnmanagedCpp);
             return result;
         } 

@@ -50,8 +50,8 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     public static IEdge GetIEdgeFromTag(int key)
     {
         IEdge retVal = null;
-        // Lookups are not locked, unlike the writes above. An unknown tag gives null.
-        SubDivEdgeWrapper.tagToIEdge.TryGetValue(key, out retVal);
+        // Lookups lock like the writes above. An unknown tag gives null.
+        lock (tagToIEdge) SubDivEdgeWrapper.tagToIEdge.TryGetValue(key, out retVal);
         return retVal;
     }
 
@@ -404,7 +404,7 @@ internal partial class SubDivVertexWrapper : ISubDivVertex
     public static IVertex GetIVertexFromTag(int key)
     {
         IVertex retVal = null;
-        SubDivVertexWrapper.tagToIVertex.TryGetValue(key, out retVal);
+        lock (tagToIVertex) SubDivVertexWrapper.tagToIVertex.TryGetValue(key, out retVal);
         return retVal;
     }
 

@@ -2581,7 +2581,7 @@ namespace SubDivWrapper
                             var firstEdgeStart = firstEdge.StartPtControlCage();
                             var firstEdgeEnd = firstEdge.EndPtControlCage();
 
-                            for (int k = i + 1; k < laminarEdgesList.Count; ++k)
+                            for (int k = i + 1; k < laminarEdgesList.Count && null != firstList[j]; ++k)
                             {
                                 var secondList = laminarEdgesList[k];
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using OblaLio;
 using OblaLio.Geometry;
@@ -15,11 +17,18 @@ public class CageTests : HostTest
     {
         string file = Path.GetTempFileName();
         File.WriteAllLines(file, new[] {
-            "v 0 0 0", "v 1 0 0", "v 1 1 0", "f 1 2 3",
-            "v 0 0 0", "v 1 0 0", "f 1 2 7",
-            "v 0 0 0", "v 1 0 0", "v 1 1 0", "v 0 1 0", "f 1/1/1 2/2/2 3/3/3 4/4/4" });
-        var bodies = SubDivBodyWrapper.LoadSubDivDataFromObj(file).ToList();
-        Assert.Equal(new[] { 3, 4 }, bodies.Select(b => b.Edges.Count));
+            "v 0.5 0 0", "v 1 0 0", "v 1 1 0", "f 1 2 3",
+            "v 0 0 0", "v 1 0 0", "f 4 5 7",
+            "v 0 0 0", "v 1 0 0", "v 1 1 0", "v 0 1 0", "f 6/1/1 7/2/2 8/3/3 9/4/4" });
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var bodies = SubDivBodyWrapper.LoadSubDivDataFromObj(file).ToList();
+            Assert.Equal(new[] { 3, 4 }, bodies.Select(b => b.Edges.Count));
+            Near(new Point3D(0.5, 0, 0), Cage((SubDivBodyWrapper)bodies[0], bodies[0].Vertices.First()));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
         File.WriteAllText(file, "");
         Assert.Empty(SubDivBodyWrapper.LoadSubDivDataFromObj(file));
     }
@@ -97,6 +106,7 @@ public class CageTests : HostTest
             var loop = face.Loops.Single();
             Assert.Same(face, loop.Face);
             Assert.Equal(edges.Select(e => e.IsReversedWithinFace(face)), loop.Fins.Select(f => f.IsReversed));
+            Assert.Same(edges[0], ((SubDivLoopWrapper)loop).GetNextEdge(edges[3]));
             Assert.Empty(face.GetLaminarEdges());
         }
         foreach (ISubDivEdge edge in cube.Edges)
@@ -115,6 +125,8 @@ public class CageTests : HostTest
         for (int i = 0; i < 12; i++) Assert.Equal(i, cube.GetEdgeIndex(cube.GetIEdgeFromIndex(i)));
         for (int i = 0; i < 8; i++) Assert.Equal(i, cube.GetVertexIdFromIVertex(cube.GetIVertexFromVertexId(i)));
         Assert.Null(cube.GetIFaceFromFaceId(6));
+        var loopAndFinKeys = cube.Faces.SelectMany(f => f.Loops).SelectMany(l => l.Fins.Cast<ITopology>().Append(l)).Select(t => t.Key.Value);
+        Assert.Equal(30, loopAndFinKeys.Distinct().Count());
         Assert.True(cube.IsClosedBody);
         Assert.Empty(cube.GetLaminarEdges());
         Assert.Null(Internal(cube).GetLaminarEdgeChains());
@@ -230,6 +242,16 @@ public class CageTests : HostTest
         Undo.GotoMark(mark);
         Assert.False(cube.IsDeleted);
         Assert.Equal(6, cube.Faces.Count);
+    }
+
+    [Fact]
+    public unsafe void DisposingTheDataTwiceFreesItOnce()
+    {
+        var data = new SubDivBodyWrapperData(Cube().GetData());
+        data.SetBVHPtr((BVHWrapperSubD*)NativeMemory.Alloc(1));
+        data.Dispose();
+        data.Dispose();
+        Assert.True(data.SubDiv() == null && data.BVHPtr() == null);
     }
 
     [Fact]

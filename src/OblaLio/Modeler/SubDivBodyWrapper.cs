@@ -267,13 +267,15 @@ namespace OblaLio.Modeler
             String line;
 
             // Read the file line by line.
-            StreamReader file = new StreamReader(filename);
+            using StreamReader file = new StreamReader(filename);
             String[] linewords;
 
             List<float> coords = new List<float>();
 
             List<int> indices = new List<int>();
             List<int> vClass = new List<int>();
+            // Face lines number the vertices of the whole file; this many belong to earlier blocks.
+            int vertexOffset = 0;
             List<ISubDivBody> subdbodies = new List<ISubDivBody>();
 
             
@@ -315,6 +317,7 @@ namespace OblaLio.Modeler
                             subdbodies.Add(nextbod);
                         }
                         // reset our store for the next face block
+                        vertexOffset += coords.Count / 3;
                         coords.Clear();
                         // The stores are cleared whether or not the block produced a body, so a
                         // failed block never leaks into the next one.
@@ -329,7 +332,7 @@ namespace OblaLio.Modeler
                     {
                         if (linewords[i] == "")
                             continue;
-                        coords.Add(float.Parse(linewords[i]));
+                        coords.Add(float.Parse(linewords[i], System.Globalization.CultureInfo.InvariantCulture));
                         ++ncoords;
 
                         // only 3 coord per vertex
@@ -360,16 +363,16 @@ namespace OblaLio.Modeler
                                 if (santa[j] != "")
                                 {
                                     // File indices start at 1 and stored indices start at 0, hence
-                                    // the minus one.
-                                    indices.Add(int.Parse(santa[j])-1);
+                                    // the minus one; the earlier blocks' vertices are skipped.
+                                    indices.Add(int.Parse(santa[j])-1-vertexOffset);
                                     break;
                                 }
                             }
                         }
                         else
                         {
-                            // "f 1 2 3 4" adds indices 0, 1, 2 and 3.
-                            indices.Add(int.Parse(linewords[i])-1);
+                            // "f 1 2 3 4" adds indices 0, 1, 2 and 3 in the first block.
+                            indices.Add(int.Parse(linewords[i])-1-vertexOffset);
                         }
                         ++vct;
                     }
