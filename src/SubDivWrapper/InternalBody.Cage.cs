@@ -35,7 +35,7 @@ namespace SubDivWrapper
         {
             using (var sw = new StreamWriter(new string(fileName)))
             {
-                Module1.WriteCage(sw, subDiv, f => null, e => null);
+                SubDivCageIO.WriteCage(sw, subDiv, f => null, e => null);
             }
             return true;
         }
@@ -47,7 +47,7 @@ namespace SubDivWrapper
         internal unsafe void SaveDataToStream(StreamWriter sw, bool close)
         {
             var data = m_SubDivBodyWrapperData;
-            Module1.WriteCage(sw, data.SubDiv(),
+            SubDivCageIO.WriteCage(sw, data.SubDiv(),
                 f => data.GetIFaceFromFaceId(f).GetAttribute(AttributeType.NominalID),
                 e => data.GetIEdgeFromEdgeId(e).GetAttribute(AttributeType.NominalID));
             sw.Flush();

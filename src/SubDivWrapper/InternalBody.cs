@@ -18,7 +18,7 @@ namespace SubDivWrapper
         /// Every key this body hands out uses this implementation tag together with m_key. The
         /// face, edge and vertex wrappers find their owner through the same m_key.
         /// </summary>
-        private const ModelerImplementation SubDivModelerImplementation = (ModelerImplementation)3;
+        private const ModelerImplementation SubDivModelerImplementation = ModelerImplementation.SubD;
 
         [NonSerialized]
         private static Dictionary<int, SubDivBodyWrapper> wrapperDictionary;
@@ -1595,7 +1595,7 @@ namespace SubDivWrapper
         /// <param name="errorInfo">Receives an unknown error when the operation fails.</param>
         public virtual bool Thicken(double distance, ThickenOptions options, ITracker tracker, IModelerStatus status, ThickenErrorInfo errorInfo)
         {
-            bool success = Thicken(distance, ((null != options) ? options.BothSides : false), tracker, status, ((null != options) ? ((ThickenOptions)options).CheckRemoteFaceFaceIntersections : false), ((null != options) ? options.CheckResult : false));
+            bool success = Thicken(distance, ((null != options) ? options.BothSides : false), tracker, status, ((null != options) ? options.CheckRemoteFaceFaceIntersections : false), ((null != options) ? options.CheckResult : false));
 
             if (success == false && errorInfo != null)
             {
@@ -2355,8 +2355,8 @@ namespace SubDivWrapper
         {
             unsafe
             {
-                SewHandle SewHandle1 = ((SewHandle)handle);
-                double gapSquared = SewHandle1.get_init_tolerance();
+                SewHandle sewHandle = ((SewHandle)handle);
+                double gapSquared = sewHandle.GetInitTolerance();
                 SubDivBodyWrapper target = GetWrapper(this);
 
                 // Collect the other bodies taking part in the sewing
@@ -2427,13 +2427,13 @@ namespace SubDivWrapper
                 bool stitched = subDivPtr->StitchCage((float)gapSquared);
                 if (stitched)
                 {
-                    bool isCombined = bodyList.Count == 0;
+                    bool nothingCombined = bodyList.Count == 0;
 
                     // The last flag is true only when no merge took place. The notifications below
                     // are sent only after a merge.
-                    D.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData, isCombined);
+                    D.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData, nothingCombined);
 
-                    // Now check each new edge agaisnt the tracker
+                    // Now check each new edge against the tracker
                     // and trigger notifications accordingly
                     if (bodyList.Count > 0 && null != tracker)
                     {
@@ -2552,7 +2552,7 @@ namespace SubDivWrapper
                                         (Point3D.GetDistanceSquaredOfTwoPoints(firstEdgeEnd, secondEdgeStart) < gapSquared &&
                                             Point3D.GetDistanceSquaredOfTwoPoints(firstEdgeStart, secondEdgeEnd) < gapSquared))
                                     {
-                                        pairs.Add(new Tuple<IEdge, IEdge, double>((IEdge)firstEdge, (IEdge)secondEdge, gapWidth));
+                                        pairs.Add(new Tuple<IEdge, IEdge, double>(firstEdge, secondEdge, gapWidth));
 
                                         // No longer need to search these, as we've matched them already
                                         firstList[j] = null;
@@ -2599,7 +2599,7 @@ namespace SubDivWrapper
                                             (Point3D.GetDistanceSquaredOfTwoPoints(firstEdgeEnd, secondEdgeStart) < gapSquared &&
                                                 Point3D.GetDistanceSquaredOfTwoPoints(firstEdgeStart, secondEdgeEnd) < gapSquared))
                                         {
-                                            pairs.Add(new Tuple<IEdge, IEdge, double>((IEdge)firstEdge, (IEdge)secondEdge, gapWidth));
+                                            pairs.Add(new Tuple<IEdge, IEdge, double>(firstEdge, secondEdge, gapWidth));
 
                                             // No longer need to search these, as we've matched them already
                                             firstList[j] = null;
@@ -2949,7 +2949,7 @@ namespace SubDivWrapper
                     {
                         do
                         {
-                            IFace face = (IFace)new SubDivFaceWrapper(subDivBodyWrapper);
+                            IFace face = new SubDivFaceWrapper(subDivBodyWrapper);
                             newInternalBody.m_SubDivBodyWrapperData.AddItem(face, faceId);
                             ++faceId;
                         }
@@ -2983,7 +2983,7 @@ namespace SubDivWrapper
                     {
                         do
                         {
-                            IEdge edge = (IEdge)new SubDivEdgeWrapper(subDivBodyWrapper);
+                            IEdge edge = new SubDivEdgeWrapper(subDivBodyWrapper);
                             newInternalBody.m_SubDivBodyWrapperData.AddItem(edge, edgeId);
                             ++edgeId;
                         }
@@ -3016,7 +3016,7 @@ namespace SubDivWrapper
                     {
                         do
                         {
-                            IVertex vertex = (IVertex)new SubDivVertexWrapper(subDivBodyWrapper);
+                            IVertex vertex = new SubDivVertexWrapper(subDivBodyWrapper);
                             newInternalBody.m_SubDivBodyWrapperData.AddItem(vertex, vertexNo);
                             ++vertexNo;
                         }

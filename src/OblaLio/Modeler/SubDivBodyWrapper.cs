@@ -80,7 +80,7 @@ namespace OblaLio.Modeler
         {
             List<string> meta1 = new List<string>();
             List<string> meta2 = new List<string>();
-            InternalBody ib = Module1.ReadDataFromStream(sr, true, meta1, meta2);
+            InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, true, meta1, meta2);
             // The constructor registers the wrapper with ib before any element wrapper is created
             // for it.
             var result = new SubDivBodyWrapper(ib);
@@ -88,7 +88,7 @@ namespace OblaLio.Modeler
             var sd = data.SubDiv();
             // Face k is labelled with meta1[k], so meta1 must hold at least one entry per index of
             // this loop, or the indexer throws.
-            for (int k = 0; k < Module1.bzm(sd); k++)
+            for (int k = 0; k < SubDivCageIO.NumFaces(sd); k++)
             {
                 var sdf = new SubDivFaceWrapper(result);
                 data.AddItem(sdf, k);
@@ -96,7 +96,7 @@ namespace OblaLio.Modeler
             }
             // Edge k is labelled with meta2[k], with the same rule as for faces: meta2 needs an
             // entry for every index of this loop.
-            for (int k = 0; k < Module1.bzl(sd); k++)
+            for (int k = 0; k < SubDivCageIO.NumEdges(sd); k++)
             {
 
                 var sde = new SubDivEdgeWrapper(result);
@@ -104,7 +104,7 @@ namespace OblaLio.Modeler
                 ((IHasAttributes)sde).SetAttribute(AttributeType.NominalID, meta2[k]);
             }
             // Vertices get wrappers but no Label attribute.
-            for (int k = 0; k < Module1.bzn(sd); k++)
+            for (int k = 0; k < SubDivCageIO.NumVertices(sd); k++)
             {
 
                 var sdv = new SubDivVertexWrapper(result);
@@ -148,7 +148,7 @@ namespace OblaLio.Modeler
                     var sr = new System.IO.StreamReader(str);
                     List<string> meta1 = new List<string>();
                     List<string> meta2 = new List<string>();
-                    InternalBody ib = Module1.ReadDataFromStream(sr, false, meta1, meta2);
+                    InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, false, meta1, meta2);
                     // This constructor does not hand the body to the base constructor, so
                     // modelerBody is assigned here. It must be set before RegisterWrapper and
                     // before any wrapper below is built with this instance.
@@ -160,18 +160,18 @@ namespace OblaLio.Modeler
                     // Face, edge and vertex wrappers are built in the same order and with the same
                     // indices as in LoadSubDivData. Unlike that method, no Label attributes are
                     // set from the metadata lists here.
-                    for (int k = 0; k < Module1.bzm(sd); k++)
+                    for (int k = 0; k < SubDivCageIO.NumFaces(sd); k++)
                     {
                         var sdf = new SubDivFaceWrapper(this);
                         data.AddItem(sdf, k);
                     }
-                    for (int k = 0; k < Module1.bzl(sd); k++)
+                    for (int k = 0; k < SubDivCageIO.NumEdges(sd); k++)
                     {
 
                         var sde = new SubDivEdgeWrapper(this);
                         data.AddItem(sde, k);
                     }
-                    for (int k = 0; k < Module1.bzn(sd); k++)
+                    for (int k = 0; k < SubDivCageIO.NumVertices(sd); k++)
                     {
 
                         var sdv = new SubDivVertexWrapper(this);
@@ -571,7 +571,7 @@ namespace OblaLio.Modeler
         }
 
         /// <summary>
-        /// Put crease on the edges using the given crease factor.  Values range ibt OblaLio.Geometry.SubD.SubDQuadMeshSettings.CREASE_MIN_FACTOR
+        /// Put crease on the edges using the given crease factor.  Values range between OblaLio.Geometry.SubD.SubDQuadMeshSettings.CREASE_MIN_FACTOR
         /// the crease mechanism has an effect on the cage as long as its value lies between
         /// these values inclusive.  Using the value of SubDQuadMeshSettings.CREASE_MAX_FACTOR
         /// completely reverses the crease.
@@ -587,7 +587,7 @@ namespace OblaLio.Modeler
 
         /// <summary>
         /// Put a crease on the edges using the given crease factor without
-        /// creating a new body. Values range ibt OblaLio.Geometry.SubD.SubDQuadMeshSettings.CREASE_MIN_FACTOR
+        /// creating a new body. Values range between OblaLio.Geometry.SubD.SubDQuadMeshSettings.CREASE_MIN_FACTOR
         /// the crease mechanism has an effect on the cage as long as its value lies between
         /// these values inclusive.  Using the value of SubDQuadMeshSettings.CREASE_MAX_FACTOR
         /// completely reverses the crease.

@@ -23,10 +23,9 @@ namespace OblaLio.Modeler
 		public SubDivUndoMark(int target)
 		{
 			m_target = target;
-			ref int state = ref m_state;
 			// The mark captures whichever state is active when it is created, so construct it
 			// before making the edit it should undo to.
-			state = Stream.ActiveState;
+			m_state = Stream.ActiveState;
 		}
 
 		public void DeleteMarkAndOlder()

@@ -36,17 +36,16 @@ public class SubDivUndoStream : IDisposable
     /// </summary>
     private SubDivDelta TryGetCurrentDelta()
     {
-      SubDivDelta subDivDelta1 = this.m_rootAction;
-      if (subDivDelta1 != null)
+      SubDivDelta delta = this.m_rootAction;
+      if (delta != null)
       {
-        int m_activeState = this.m_activeState;
         do
         {
-          if (subDivDelta1.m_state == m_activeState)
-            return subDivDelta1;
-          subDivDelta1 = subDivDelta1.m_next;
+          if (delta.m_state == this.m_activeState)
+            return delta;
+          delta = delta.m_next;
         }
-        while (subDivDelta1 != null);
+        while (delta != null);
       }
       return null;
     }
@@ -70,22 +69,22 @@ public class SubDivUndoStream : IDisposable
 
     private void DisposeDeltas()
     {
-      SubDivDelta subDivDelta1 = this.m_rootAction;
+      SubDivDelta delta = this.m_rootAction;
       // Deltas after the active state were rolled back: they are severed before they are disposed, as
       // in AddAction, so none frees data that the body holds again.
       bool rolledBack = false;
-      if (subDivDelta1 != null)
+      if (delta != null)
       {
         do
         {
-          SubDivDelta subDivDelta2 = subDivDelta1;
-          subDivDelta1 = subDivDelta1.m_next;
+          SubDivDelta current = delta;
+          delta = delta.m_next;
           if (rolledBack)
-            subDivDelta2.Sever();
-          rolledBack |= subDivDelta2.m_state == this.m_activeState;
-          subDivDelta2?.Dispose();
+            current.Sever();
+          rolledBack |= current.m_state == this.m_activeState;
+          current.Dispose();
         }
-        while (subDivDelta1 != null);
+        while (delta != null);
       }
     }
 
@@ -95,36 +94,35 @@ public class SubDivUndoStream : IDisposable
     {
       // Recording from an undone position drops the redo branch. Every delta after the current one
       // is severed and disposed before the new delta is linked.
-      SubDivDelta subDivDelta1 = this.TryGetCurrentDelta();
-      if (subDivDelta1 == null)
+      SubDivDelta current = this.TryGetCurrentDelta();
+      if (current == null)
       {
         Debug.UnexpectedCase();
       }
       else
       {
-        SubDivDelta subDivDelta2 = subDivDelta1.m_next;
-        if (subDivDelta2 != null)
+        SubDivDelta next = current.m_next;
+        if (next != null)
         {
-          subDivDelta2.m_previous = null;
+          next.m_previous = null;
           do
           {
-            SubDivDelta subDivDelta3 = subDivDelta2;
+            SubDivDelta dropped = next;
             // Read m_next before Sever and Dispose so the walk does not depend on the delta it is
             // tearing down.
-            subDivDelta2 = subDivDelta2.m_next;
+            next = next.m_next;
             // Sever runs before Dispose so each delta frees only what no longer backs the body. A
             // Change or Delete delta here was rolled back, so its body holds the older data.
-            subDivDelta3.Sever();
-            subDivDelta3?.Dispose();
+            dropped.Sever();
+            dropped.Dispose();
           }
-          while (subDivDelta2 != null);
+          while (next != null);
         }
-        int num = SubDivUndoStream.m_stateCounter + 1;
-        SubDivUndoStream.m_stateCounter = num;
-        this.m_activeState = num;
-        delta.m_state = num;
-        delta.m_previous = subDivDelta1;
-        subDivDelta1.m_next = delta;
+        int state = ++SubDivUndoStream.m_stateCounter;
+        this.m_activeState = state;
+        delta.m_state = state;
+        delta.m_previous = current;
+        current.m_next = delta;
       }
     }
 
@@ -135,59 +133,55 @@ public class SubDivUndoStream : IDisposable
     /// </summary>
     public void DeleteStateAndOlder(int state)
     {
-      SubDivDelta subDivDelta1 = this.m_rootAction;
-      SubDivDelta subDivDelta2 = null;
-      if (subDivDelta1 != null)
+      SubDivDelta delta = this.m_rootAction;
+      SubDivDelta found = null;
+      if (delta != null)
       {
         do
         {
-          if (subDivDelta1.m_state == state)
+          if (delta.m_state == state)
           {
-            subDivDelta2 = subDivDelta1;
+            found = delta;
             break;
           }
-          subDivDelta1 = subDivDelta1.m_next;
+          delta = delta.m_next;
         }
-        while (subDivDelta1 != null);
+        while (delta != null);
       }
-      if (subDivDelta2 == null)
+      if (found == null)
       {
         Debug.UnexpectedCase("state not found");
       }
       else
       {
-        subDivDelta1 = this.m_rootAction;
-        if (subDivDelta1 != null)
+        delta = this.m_rootAction;
+        if (delta != null)
         {
-          bool flag;
-          SubDivDelta subDivDelta3;
-          SubDivDelta subDivDelta4;
+          bool isStateReached;
           do
           {
             // The match is tested before disposal, and the loop stops after the matching delta, so
             // it is disposed too.
-            flag = subDivDelta1.m_state == state;
-            subDivDelta3 = subDivDelta1;
-            subDivDelta4 = subDivDelta1.m_next;
-            subDivDelta3?.Dispose();
-            subDivDelta1 = subDivDelta4;
+            isStateReached = delta.m_state == state;
+            SubDivDelta next = delta.m_next;
+            delta.Dispose();
+            delta = next;
           }
-          while (!flag && subDivDelta1 != null);
+          while (!isStateReached && delta != null);
         }
-        SubDivDelta subDivDelta5 = subDivDelta2.m_next;
+        SubDivDelta newer = found.m_next;
         // Nothing is newer, so a fresh EmptyDelta takes the active state. This lets
         // TryGetCurrentDelta still find a current delta.
-        if (subDivDelta5 == null)
+        if (newer == null)
         {
           EmptyDelta emptyDelta = new EmptyDelta(this);
           this.m_rootAction = emptyDelta;
-          ref int local = ref emptyDelta.m_state;
-          local = this.m_activeState;
+          emptyDelta.m_state = this.m_activeState;
         }
         else
         {
-          this.m_rootAction = subDivDelta5;
-          subDivDelta5.m_previous = null;
+          this.m_rootAction = newer;
+          newer.m_previous = null;
         }
       }
     }
@@ -219,41 +213,41 @@ public class SubDivUndoStream : IDisposable
       }
       else
       {
-        SubDivDelta subDivDelta1 = this.TryGetCurrentDelta();
-        if (subDivDelta1 == null)
+        SubDivDelta delta = this.TryGetCurrentDelta();
+        if (delta == null)
         {
           Debug.UnexpectedCase();
         }
         else
         {
-          int m_activeState;
+          int state;
           // The direction is fixed once. It is valid only because states increase along m_next and
           // ContainsState has already confirmed the target is reachable.
-          bool flag = newState > (m_activeState = this.m_activeState);
-          if (newState != m_activeState)
+          bool forward = newState > (state = this.m_activeState);
+          if (newState != state)
           {
             do
             {
-              if (flag)
+              if (forward)
               {
                 // Going forward means moving first and then applying, since a delta's state is the
                 // state after it.
-                subDivDelta1 = subDivDelta1.m_next;
-                subDivDelta1.RollForward();
-                m_activeState = subDivDelta1.m_state;
-                this.m_activeState = m_activeState;
+                delta = delta.m_next;
+                delta.RollForward();
+                state = delta.m_state;
+                this.m_activeState = state;
               }
               else
               {
                 // Going back undoes the current delta first and then moves, so the root's
                 // RollBackward is never reached.
-                subDivDelta1.RollBackward();
-                subDivDelta1 = subDivDelta1.m_previous;
-                m_activeState = subDivDelta1.m_state;
-                this.m_activeState = m_activeState;
+                delta.RollBackward();
+                delta = delta.m_previous;
+                state = delta.m_state;
+                this.m_activeState = state;
               }
             }
-            while (newState != m_activeState);
+            while (newState != state);
           }
           if (newState != this.m_activeState)
             Debug.UnexpectedCase();
@@ -268,19 +262,19 @@ public class SubDivUndoStream : IDisposable
     {
       // Active state is shown in parentheses, for example "Delta States:  0, 1, (2),".
       string str = "Delta States: ";
-      SubDivDelta subDivDelta1 = this.m_rootAction;
-      if (subDivDelta1 != null)
+      SubDivDelta delta = this.m_rootAction;
+      if (delta != null)
       {
         do
         {
-          int state = subDivDelta1.m_state;
+          int state = delta.m_state;
           if (state == this.m_activeState)
             str += $" ({state}),";
           else
             str += $" {state},";
-          subDivDelta1 = subDivDelta1.m_next;
+          delta = delta.m_next;
         }
-        while (subDivDelta1 != null);
+        while (delta != null);
       }
       Trace.WriteLine(str);
     }
@@ -645,17 +639,17 @@ public class SubDivUndoable : ISubDModeler
 
     internal static uint GetNextKey()
     {
-      uint num;
+      uint key;
       Monitor.Enter(_modelerKeyLock);
       try
       {
-        num = _modelerKeyCounter++;
+        key = _modelerKeyCounter++;
       }
       finally
       {
         Monitor.Exit(_modelerKeyLock);
       }
-      return num;
+      return key;
     }
 
     public static SubDivUndoable Instance
@@ -845,9 +839,9 @@ public class SubDivUndoable : ISubDModeler
     return SubDivBodyWrapper.LoadSubDivData(filename);
   }
 
-  public virtual ISolidBody LoadBodyFromStream(Stream steam)
+  public virtual ISolidBody LoadBodyFromStream(Stream stream)
   {
-    return SubDivBodyWrapper.LoadSubDivData(steam);
+    return SubDivBodyWrapper.LoadSubDivData(stream);
   }
 
   public virtual TTopology GetTopology<TTopology>(int key, ModelerImplementation modeler) where TTopology : class, ITopology

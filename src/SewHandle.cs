@@ -48,12 +48,12 @@ internal class SewHandle : ISewHandle, IDisposable
         }
     }
 
-    private void _ConstructedFromUnmanagedCode()
+    private void ClearWhileDisposing()
     {
         this.Clear();
         // The previous flag value is restored in finally, so nested disposes on the same thread
         // see the right state even if Clear throws.
-        bool flag1 = SewHandle.inDispose;
+        bool wasInDispose = SewHandle.inDispose;
         try
         {
             SewHandle.inDispose = true;
@@ -61,11 +61,11 @@ internal class SewHandle : ISewHandle, IDisposable
         }
         finally
         {
-            SewHandle.inDispose = flag1;
+            SewHandle.inDispose = wasInDispose;
         }
     }
 
-    private void _ConstructedFromManagedCode()
+    private void ClearFromFinalizer()
     {
         this.Clear();
     }
@@ -117,12 +117,12 @@ internal class SewHandle : ISewHandle, IDisposable
             this._inputHandle = null;
     }
 
-    public unsafe stitch_input_handle_SubD* get_input_handle()
+    public unsafe stitch_input_handle_SubD* GetInputHandle()
     {
         return this._inputHandle;
     }
 
-    public double get_init_tolerance()
+    public double GetInitTolerance()
     {
         return _maxTol;
     }
@@ -141,23 +141,23 @@ internal class SewHandle : ISewHandle, IDisposable
 
     [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose(
-      [MarshalAs(UnmanagedType.U1)] bool A_0)
+      [MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (A_0)
-          this._ConstructedFromUnmanagedCode();
+        if (disposing)
+          this.ClearWhileDisposing();
         else
         {
-          this._ConstructedFromManagedCode();
+          this.ClearFromFinalizer();
         }
     }
 
     /// <summary>
-    /// Dispose(true) runs the unmanaged-path cleanup; both paths end in Clear, so edge pairs and
+    /// Dispose(true) clears with the dispose flag set; both paths end in Clear, so edge pairs and
     /// handle are released either way.
     /// </summary>
     public void Dispose()
     {
         this.Dispose(true);
-        GC.SuppressFinalize((object)this);
+        GC.SuppressFinalize(this);
     }
 }

@@ -6,7 +6,7 @@ using Point3D = OblaLio.Geometry.Point3D;
 using System.Collections.Generic;
 using System.Collections;
 
-/* Wrapper code stubs to export api into the OblaLio Modeler and get loop and SubD ro work with regular OblaLio geometry*/
+/* Wrapper code stubs to export api into the OblaLio Modeler and get loop and SubD to work with regular OblaLio geometry*/
 
 #region SubD objects
 // A subD loop object that is required in order subD faces to work with Pose Manager 

@@ -186,7 +186,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
                 // Smooth only when the edge has exactly two faces and the body's value for this
                 // edge is not 10.0f. Boundary edges (one face) and edges shared by three or more
                 // faces always report not smooth.
-                if (Module1.byh(subDivBody_.GetSubDivBody(), tag_) != 10.0f)
+                if (SubDivCageIO.EdgeCreaseFactor(subDivBody_.GetSubDivBody(), tag_) != 10.0f)
                     returnVal = true;
             }
             return returnVal;
@@ -209,7 +209,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
                 int tag_ = ((SubDivBodyWrapper)m_subDivBody).GetEdgeIdFromIEdge(this);
                 // The threshold here is 1.0f, not the 10.0f that IsSmooth compares against, so an
                 // edge can be Sharp here and still report IsSmooth as true.
-                if (Module1.byh(subDivBody_.GetSubDivBody(), tag_) != 1.0f)
+                if (SubDivCageIO.EdgeCreaseFactor(subDivBody_.GetSubDivBody(), tag_) != 1.0f)
                     returnValue = EdgeConvexity.Sharp;
             }
 

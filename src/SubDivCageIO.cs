@@ -10,7 +10,7 @@ using SubDivWrapper;
 /// the counts, the vertices (x y z crease), the faces (n, n vertex ids, then the face label to the end
 /// of the line) and the edges (v0 v1 crease, then the edge label).
 /// </summary>
-internal static unsafe class Module1
+internal static unsafe class SubDivCageIO
 {
     internal const string CageHeader = "SubDivCage";
 
@@ -89,14 +89,14 @@ internal static unsafe class Module1
     }
 
     /// <summary>Number of faces.</summary>
-    internal static int bzm(Subdivision* sd) { return sd->GetNumFaces(); }
+    internal static int NumFaces(Subdivision* sd) { return sd->GetNumFaces(); }
 
     /// <summary>Number of edges.</summary>
-    internal static int bzl(Subdivision* sd) { return sd->GetNumEdges(); }
+    internal static int NumEdges(Subdivision* sd) { return sd->GetNumEdges(); }
 
     /// <summary>Number of vertices.</summary>
-    internal static int bzn(Subdivision* sd) { return sd->GetNumVertices(); }
+    internal static int NumVertices(Subdivision* sd) { return sd->GetNumVertices(); }
 
     /// <summary>Crease factor of an edge.</summary>
-    internal static float byh(Subdivision* sd, int edge) { return sd->GetEdgeCreaseFactor(edge); }
+    internal static float EdgeCreaseFactor(Subdivision* sd, int edge) { return sd->GetEdgeCreaseFactor(edge); }
 }
