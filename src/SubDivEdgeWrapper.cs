@@ -181,12 +181,12 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
             bool returnVal = false;
             if (Faces.Count == 2)
             {
-                SubDivBodyWrapper subDivBody_ = (SubDivBodyWrapper)m_subDivBody;
-                int tag_ = ((SubDivBodyWrapper)m_subDivBody).GetEdgeIdFromIEdge(this);
+                SubDivBodyWrapper subDivBody = (SubDivBodyWrapper)m_subDivBody;
+                int edgeId = subDivBody.GetEdgeIdFromIEdge(this);
                 // Smooth only when the edge has exactly two faces and the body's value for this
                 // edge is not 10.0f. Boundary edges (one face) and edges shared by three or more
                 // faces always report not smooth.
-                if (SubDivCageIO.EdgeCreaseFactor(subDivBody_.GetSubDivBody(), tag_) != 10.0f)
+                if (SubDivCageIO.EdgeCreaseFactor(subDivBody.GetSubDivBody(), edgeId) != 10.0f)
                     returnVal = true;
             }
             return returnVal;
@@ -201,15 +201,15 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
         get
         {
             EdgeConvexity returnValue = EdgeConvexity.Smooth;
-            SubDivBodyWrapper subDivBody_ = (SubDivBodyWrapper)m_subDivBody;
+            SubDivBodyWrapper subDivBody = (SubDivBodyWrapper)m_subDivBody;
             // Convexity is judged only in the Edges display style and only for edges with exactly
             // two faces. Every other case falls through as Smooth.
-            if (subDivBody_.GetDisplayStyle() == SubDivDisplayStyle.Edges && Faces.Count == 2)
+            if (subDivBody.GetDisplayStyle() == SubDivDisplayStyle.Edges && Faces.Count == 2)
             {
-                int tag_ = ((SubDivBodyWrapper)m_subDivBody).GetEdgeIdFromIEdge(this);
+                int edgeId = subDivBody.GetEdgeIdFromIEdge(this);
                 // The threshold here is 1.0f, not the 10.0f that IsSmooth compares against, so an
                 // edge can be Sharp here and still report IsSmooth as true.
-                if (SubDivCageIO.EdgeCreaseFactor(subDivBody_.GetSubDivBody(), tag_) != 1.0f)
+                if (SubDivCageIO.EdgeCreaseFactor(subDivBody.GetSubDivBody(), edgeId) != 1.0f)
                     returnValue = EdgeConvexity.Sharp;
             }
 
@@ -228,8 +228,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
         {
             // Built fresh on each call from the stored id, so two reads of the key compare by
             // value, not by reference.
-            Key<IEdge> key = new Key<IEdge>(this.m_edgeId, ModelerImplementation.SubD);
-            return key;
+            return new Key<IEdge>(this.m_edgeId, ModelerImplementation.SubD);
         }
     }
     public virtual double ComputePrecision()
@@ -283,8 +282,7 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
     public virtual IParameterization Parameterization => new Parameterization(ParamForm.Arbitrary, ParamType.Circular, new Bounds<double?>(new double?(0.0), new double?(1.0)));
     public virtual Key<ITopology> get_ITopology_Key()
     {
-        Key<ITopology> key = new Key<ITopology>(this.m_edgeId, ModelerImplementation.SubD);
-        return key;
+        return new Key<ITopology>(this.m_edgeId, ModelerImplementation.SubD);
     }
     public virtual ITopologyExtreme GetExtreme(IFrame frame)
     {
@@ -297,13 +295,13 @@ public partial class SubDivEdgeWrapper : ISubDivEdge
         {
             // Throws InvalidCastException for a body that is not a SubDivBodyWrapper, and
             // NullReferenceException for a wrapper built with the parameterless constructor.
-            SubDivBodyWrapper subDivBody_ = (SubDivBodyWrapper)m_subDivBody;
+            SubDivBodyWrapper subDivBody = (SubDivBodyWrapper)m_subDivBody;
             // Deleted if the whole body is deleted, or if the body no longer maps this wrapper to
             // an edge id, which it signals with -1.
-            if (subDivBody_.IsDeleted)
+            if (subDivBody.IsDeleted)
                 return true;
             
-            return subDivBody_.GetEdgeIdFromIEdge(this) == -1;
+            return subDivBody.GetEdgeIdFromIEdge(this) == -1;
         }
     }
     public virtual IBody get_ITopology_Body()
@@ -445,8 +443,7 @@ internal partial class SubDivVertexWrapper : ISubDivVertex
     }
     public virtual Key<IVertex> get_IVertex_Key()
     {
-        Key<IVertex> key = new Key<IVertex>(this.m_vertexId, ModelerImplementation.SubD);
-        return key;
+        return new Key<IVertex>(this.m_vertexId, ModelerImplementation.SubD);
     }
     public virtual string DebugToString()
     {
@@ -488,9 +485,7 @@ internal partial class SubDivVertexWrapper : ISubDivVertex
     {
         get
         {
-            Key<ITopology> key = new Key<ITopology>(this.m_vertexId, ModelerImplementation.SubD);
-
-            return key;
+            return new Key<ITopology>(this.m_vertexId, ModelerImplementation.SubD);
         }
     }
 }

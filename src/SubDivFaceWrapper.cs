@@ -101,10 +101,10 @@ public partial class SubDivFaceWrapper : ISubDivFace
     // face and reports -1 as its id.
     get
     {
-      var mSubBierBody = (m_subDivBody as SubDivBodyWrapper);
+      var subDivBody = (m_subDivBody as SubDivBodyWrapper);
       if (((m_subDivBody as SubDivBodyWrapper).IsDeleted))
         return true;
-      return (mSubBierBody.GetFaceIdFromIFace(this) == -1) ? true : false;
+      return (subDivBody.GetFaceIdFromIFace(this) == -1) ? true : false;
     }
   }
 
@@ -215,7 +215,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual Key<IFace> Key
   {
-    get { var key = new Key<IFace>(m_faceId, ModelerImplementation.SubD); return key; }
+    get { return new Key<IFace>(m_faceId, ModelerImplementation.SubD); }
   }
 
   public virtual IFaceGeometry Geometry
@@ -270,16 +270,16 @@ public partial class SubDivFaceWrapper : ISubDivFace
   public virtual ICollection<IEdge> GetCommonEdges(IFace anotherFace)
   {
 
-    var subBierBody = (this.m_subDivBody as SubDivBodyWrapper);
-    var face1Id = subBierBody.GetFaceIdFromIFace(this);
-    var face2Id = subBierBody.GetFaceIdFromIFace(anotherFace);
+    var subDivBody = (this.m_subDivBody as SubDivBodyWrapper);
+    var face1Id = subDivBody.GetFaceIdFromIFace(this);
+    var face2Id = subDivBody.GetFaceIdFromIFace(anotherFace);
     // A set gives constant-time lookups, so the whole call costs about the number of edges on the
     // two faces together. Duplicate ids collapse into one entry.
     System.Collections.Generic.HashSet<int> anotherFaceEdgeList = new System.Collections.Generic.HashSet<int>();
 
     foreach (var otherEdge in anotherFace.Edges)
     {
-      anotherFaceEdgeList.Add(subBierBody.GetEdgeIdFromIEdge(otherEdge));
+      anotherFaceEdgeList.Add(subDivBody.GetEdgeIdFromIEdge(otherEdge));
     }
 
     // The result keeps the order of this face's Edges and is empty when the faces share nothing,
@@ -287,7 +287,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
     IList<IEdge> commonEdges = new System.Collections.Generic.List<IEdge>();
     foreach (var edge in this.Edges)
     {
-      if (anotherFaceEdgeList.Contains(subBierBody.GetEdgeIdFromIEdge(edge)))
+      if (anotherFaceEdgeList.Contains(subDivBody.GetEdgeIdFromIEdge(edge)))
       {
         commonEdges.Add(edge);
       }
@@ -301,19 +301,13 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual bool IsAdjacent(IFace otherFace)
   {
-    bool flag = false;
-    flag = (GetCommonEdges(otherFace).Count > 0);
-
-    return flag;
+    return GetCommonEdges(otherFace).Count > 0;
   }
 
   public virtual bool IsDisjoint(IFace otherFace)
   {
 
-    bool flag = false;
-    flag = (GetCommonEdges(otherFace).Count == 0);
-
-    return flag;
+    return GetCommonEdges(otherFace).Count == 0;
   }
 
   public virtual ILoop GetAdjacentLoop(IEdge edge)
@@ -328,18 +322,18 @@ public partial class SubDivFaceWrapper : ISubDivFace
   public virtual ICollection<IEdge> GetLaminarEdges()
   {
 
-    IList<IEdge> outparamEdges = new List<IEdge>();
+    IList<IEdge> laminarEdges = new List<IEdge>();
 
     foreach (var edge in Edges)
     {
       var adjacentFace = GetAdjacentFace(edge);
       if (adjacentFace == null)
       {
-        outparamEdges.Add(edge);
+        laminarEdges.Add(edge);
       }
     }
 
-    return outparamEdges;
+    return laminarEdges;
   }
 
   public virtual Point3D GetCenterOfMass(ref IList<Pair<double, Direction>> principalMomentsAndAxes)
@@ -591,8 +585,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   {
     get
     {
-      var myBoxUV = new BoxUV(new Interval(0.0, 1.0), new Interval(0.0, 1.0));
-      return myBoxUV;
+      return new BoxUV(new Interval(0.0, 1.0), new Interval(0.0, 1.0));
     }
   }
 
@@ -716,7 +709,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   public virtual Key<ITopology> ITopology_Key
   {
     [return: MarshalAs(UnmanagedType.Struct)]
-    get { var key = new Key<ITopology>(m_faceId, ModelerImplementation.SubD); return key; }
+    get { return new Key<ITopology>(m_faceId, ModelerImplementation.SubD); }
   }
 
   /// <summary>
@@ -739,8 +732,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual TGeometry GetGeometry<TGeometry>() where TGeometry : class, IGeometry
   {
-    var geometry = default(TGeometry);
-    return geometry;
+    return default(TGeometry);
   }
 
   public virtual bool IsGeometry<TGeometry>() where TGeometry : class, IGeometry
@@ -758,8 +750,7 @@ public partial class SubDivFaceWrapper : ISubDivFace
   /// </summary>
   public virtual GeometryComparison CompareGeometry(IHasGeometry other)
   {
-    GeometryComparison result = GeometryComparison.Same;
-    return result;
+    return GeometryComparison.Same;
   }
 
   public virtual UV<Bounds<bool>> IsSingular

@@ -31,8 +31,7 @@ public class SubDivLoopWrapper : ILoop
             // The loop reuses the face key, so each subdivision face has exactly one loop, which
             // is always reported as outer.
             int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            Key<ILoop> result = new Key<ILoop>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
-            return result;
+            return new Key<ILoop>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 
@@ -113,8 +112,7 @@ public class SubDivLoopWrapper : ILoop
     /// </summary>
     Key<ITopology> ITopology.Key { get {
             int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            Key<ITopology> result = new Key<ITopology>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
-            return result;
+            return new Key<ITopology>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 }
@@ -154,8 +152,7 @@ public class SubDivFinWrapper : IFin
             // The fin tag pairs the face tag with the edge tag (Cantor pairing), negated so that it
             // never equals a loop's tag, which is its face tag: distinct pairs give distinct tags.
             int finToptag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
-            Key<ITopology> result = new Key<ITopology>(finToptag, OblaLio.ModelerImplementation.UnmanagedCpp);
-            return result;
+            return new Key<ITopology>(finToptag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 
@@ -186,8 +183,7 @@ public class SubDivFinWrapper : IFin
             int uniquetag = ((IFace)m_subDivFace).Key.Value;
             int ownertag = ((IEdge)m_subDivEdge).Key.Value;
             int finTag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
-            Key<IFin> result = new Key<IFin>(finTag, OblaLio.ModelerImplementation.UnmanagedCpp);
-            return result;
+            return new Key<IFin>(finTag, OblaLio.ModelerImplementation.UnmanagedCpp);
         } 
     }
 };

@@ -109,24 +109,21 @@ namespace SubDivWrapper
         {
             get
             {
-                Key<IBodyInternal> key = new Key<IBodyInternal>(m_key, SubDivModelerImplementation);
-                return key;
+                return new Key<IBodyInternal>(m_key, SubDivModelerImplementation);
             }
         }
         Key<ISolidBodyInternal> ISolidBodyInternal.Key
         {
             get
             {
-                Key<ISolidBodyInternal> key = new Key<ISolidBodyInternal>(m_key, SubDivModelerImplementation);
-                return key;
+                return new Key<ISolidBodyInternal>(m_key, SubDivModelerImplementation);
             }
         }
         public virtual Key<ITopology> Key
         {
             get
             {
-                Key<ITopology> key = new Key<ITopology>(m_key, SubDivModelerImplementation);
-                return key;
+                return new Key<ITopology>(m_key, SubDivModelerImplementation);
             }
         }
 

@@ -347,7 +347,7 @@ namespace OblaLio.Modeler
                 else if (linewords[0] == "f")
                 {
                     // face
-                    int vct = 0;
+                    int faceVertexCount = 0;
                     for (int i = 1; i < linewords.Length; ++i)
                     {
                         if (linewords[i] == "")
@@ -357,14 +357,14 @@ namespace OblaLio.Modeler
                         // which gives index 6 in both cases.
                         if (linewords[i].Contains("/"))
                         {
-                            var santa = linewords[i].Split('/');
-                            for (int j = 0; j < santa.Length; ++j)
+                            var indexParts = linewords[i].Split('/');
+                            for (int j = 0; j < indexParts.Length; ++j)
                             {
-                                if (santa[j] != "")
+                                if (indexParts[j] != "")
                                 {
                                     // File indices start at 1 and stored indices start at 0, hence
                                     // the minus one; the earlier blocks' vertices are skipped.
-                                    indices.Add(int.Parse(santa[j])-1-vertexOffset);
+                                    indices.Add(int.Parse(indexParts[j])-1-vertexOffset);
                                     break;
                                 }
                             }
@@ -374,12 +374,12 @@ namespace OblaLio.Modeler
                             // "f 1 2 3 4" adds indices 0, 1, 2 and 3 in the first block.
                             indices.Add(int.Parse(linewords[i])-1-vertexOffset);
                         }
-                        ++vct;
+                        ++faceVertexCount;
                     }
                     // vClass records how many indices each face added, so indices is read in
                     // consecutive runs. Faces "f 1 2 3" and "f 1 3 4 5" give vClass [3, 4] and 7
                     // indices, and the sum of vClass always equals indices.Count.
-                    vClass.Add(vct);
+                    vClass.Add(faceVertexCount);
                 }
             }
 
