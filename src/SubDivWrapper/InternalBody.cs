@@ -331,7 +331,7 @@ namespace SubDivWrapper
                     {
                         tracker.Start(null);
                         IChangeFaceTracker changeTracker = tracker as IChangeFaceTracker;
-                        if (changeTracker is IChangeFaceTracker && changeTracker.TrackChangeFace)
+                        if (changeTracker != null && changeTracker.TrackChangeFace)
                         {
                             foreach (IFace item in changedFaces)
                             {
@@ -357,12 +357,12 @@ namespace SubDivWrapper
                             }
                         }
 
-                        ICreateEdgeTracker createtracker_region = tracker as ICreateEdgeTracker;
-                        if (createtracker_region != null && createtracker_region.TrackCreateEdge)
+                        ICreateEdgeTracker createEdgeTracker = tracker as ICreateEdgeTracker;
+                        if (createEdgeTracker != null && createEdgeTracker.TrackCreateEdge)
                         {
                             foreach (IEdge item in createdEdges)
                             {
-                                createtracker_region.OnCreateEdge(item);
+                                createEdgeTracker.OnCreateEdge(item);
                             }
                         }
 
@@ -375,12 +375,12 @@ namespace SubDivWrapper
                             }
                         }
 
-                        IDeleteEdgeTracker DeleteEdgetracker = tracker as IDeleteEdgeTracker;
-                        if (DeleteEdgetracker != null && DeleteEdgetracker.TrackDeleteEdge)
+                        IDeleteEdgeTracker deleteEdgeTracker = tracker as IDeleteEdgeTracker;
+                        if (deleteEdgeTracker != null && deleteEdgeTracker.TrackDeleteEdge)
                         {
                             foreach (IEdge item in deletedEdges)
                             {
-                                DeleteEdgetracker.OnDeleteEdge(item);
+                                deleteEdgeTracker.OnDeleteEdge(item);
                             }
                         }
 
@@ -457,10 +457,10 @@ namespace SubDivWrapper
                 Subdivision* subDivPtr = null;
                 bool success = false;
 
-                int edge1 = m_SubDivBodyWrapperData.GetEdgeIdFromIEdge(ed1);
-                int edge2 = m_SubDivBodyWrapperData.GetEdgeIdFromIEdge(ed2);
+                int edgeId1 = m_SubDivBodyWrapperData.GetEdgeIdFromIEdge(ed1);
+                int edgeId2 = m_SubDivBodyWrapperData.GetEdgeIdFromIEdge(ed2);
 
-                if (edge1 != -1 && edge2 != -1)
+                if (edgeId1 != -1 && edgeId2 != -1)
                 {
                     SubDivBodyWrapperData newData = new SubDivBodyWrapperData(m_SubDivBodyWrapperData);
 
@@ -470,7 +470,7 @@ namespace SubDivWrapper
                     int oldnumEdges = subDivPtr->GetNumEdges();
                     int oldnumVerts = subDivPtr->GetNumVertices();
 
-                    success = subDivPtr->BridgeEdges(edge1, edge2);
+                    success = subDivPtr->BridgeEdges(edgeId1, edgeId2);
 
                     // Update handles wrapper bookkeeping, notification, undo and the swap into
                     // m_SubDivBodyWrapperData through the ref argument.
@@ -536,7 +536,7 @@ namespace SubDivWrapper
 
                 newData.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData);
 
-                return succeeded; ;
+                return succeeded;
             }
         }
 
@@ -551,7 +551,7 @@ namespace SubDivWrapper
                 Subdivision* subDivPtr = null;
                 subDivPtr = m_SubDivBodyWrapperData.SubDiv();
 
-                float creaseFactorD = creaseFactor;
+                float newCreaseFactor = creaseFactor;
 
                 bool changed = false;
 
@@ -605,10 +605,10 @@ namespace SubDivWrapper
 
                     // The result is true only if at least one edge's factor actually differed from
                     // the new value.
-                    if (subDivPtr->GetEdgeCreaseFactor(edgeId) != creaseFactorD)
+                    if (subDivPtr->GetEdgeCreaseFactor(edgeId) != newCreaseFactor)
                     {
                         changed = true;
-                        subDivPtr->SetEdgeCreaseFactor(edgeId, creaseFactorD);
+                        subDivPtr->SetEdgeCreaseFactor(edgeId, newCreaseFactor);
                     }
                 }
 
@@ -627,7 +627,7 @@ namespace SubDivWrapper
                 Subdivision* subDivPtr = null;
                 subDivPtr = m_SubDivBodyWrapperData.SubDiv();
 
-                float creaseFactorD = (float)creaseFactor;
+                float newCreaseFactor = (float)creaseFactor;
 
                 bool changed = false;
 
@@ -654,10 +654,10 @@ namespace SubDivWrapper
                 foreach (IVertex ivertex in symVertices)
                 {
                     int vertexId = m_SubDivBodyWrapperData.GetVertexIdFromIVertex(ivertex);
-                    if (subDivPtr->GetVertexCreaseFactor(vertexId) != creaseFactorD)
+                    if (subDivPtr->GetVertexCreaseFactor(vertexId) != newCreaseFactor)
                     {
                         changed = true;
-                        subDivPtr->SetVertexCreaseFactor(vertexId, creaseFactorD);
+                        subDivPtr->SetVertexCreaseFactor(vertexId, newCreaseFactor);
                     }
                 }
 
@@ -765,7 +765,7 @@ namespace SubDivWrapper
                 SubDivBodyWrapperData newData = new SubDivBodyWrapperData(m_SubDivBodyWrapperData);
                 subDivPtr = newData.SubDiv();
 
-                float creaseFactorD = (float)creaseFactor;
+                float newCreaseFactor = (float)creaseFactor;
 
                 HashSet<int> affectedEdges = new HashSet<int>();
                 HashSet<int> affectedFaces = new HashSet<int>();
@@ -777,9 +777,9 @@ namespace SubDivWrapper
                     int vertexId = m_SubDivBodyWrapperData.GetVertexIdFromIVertex(ivertex);
                     float currentCreaseFactor = subDivPtr->GetVertexCreaseFactor(vertexId);
 
-                    if (currentCreaseFactor != creaseFactorD)
+                    if (currentCreaseFactor != newCreaseFactor)
                     {
-                        subDivPtr->SetVertexCreaseFactor(vertexId, creaseFactorD);
+                        subDivPtr->SetVertexCreaseFactor(vertexId, newCreaseFactor);
                         OneRingEdges(affectedEdges, vertexId, subDivPtr);
                         OneRingFaces(affectedFaces, vertexId, subDivPtr);
                     }
@@ -789,7 +789,7 @@ namespace SubDivWrapper
                 tracker.Start(null);
 
                 IChangeFaceTracker changeTracker = tracker as IChangeFaceTracker;
-                if (changeTracker is IChangeFaceTracker && changeTracker.TrackChangeFace)
+                if (changeTracker != null && changeTracker.TrackChangeFace)
                 {
 
                     foreach (var faceId in affectedFaces)
@@ -874,7 +874,7 @@ namespace SubDivWrapper
                 tracker.Start(null);
 
                 IChangeFaceTracker changeTracker = tracker as IChangeFaceTracker;
-                if (changeTracker is IChangeFaceTracker && changeTracker.TrackChangeFace)
+                if (changeTracker != null && changeTracker.TrackChangeFace)
                 {
 
                     foreach (var faceId in affectedFaces)
@@ -1011,18 +1011,18 @@ namespace SubDivWrapper
                 // The values are boxed in one-element arrays, so a partner's entry can be lowered
                 // while the dictionary is being enumerated.
                 Dictionary<int, float[]> symmetryMap = new Dictionary<int, float[]>();
-                Dictionary<int, float> tempList = new Dictionary<int, float>();
+                Dictionary<int, float> missingPartners = new Dictionary<int, float>();
 
-                foreach (var itr in retProportion)
+                foreach (var entry in retProportion)
                 {
                     float[] value = new float[1];
-                    value[0] = itr.Value;
-                    symmetryMap.Add(itr.Key, value);
+                    value[0] = entry.Value;
+                    symmetryMap.Add(entry.Key, value);
                 }
 
-                foreach (var itr in symmetryMap)
+                foreach (var entry in symmetryMap)
                 {
-                    int symVertexId = m_SubDivBodyWrapperData.GetPartner(itr.Key);
+                    int symVertexId = m_SubDivBodyWrapperData.GetPartner(entry.Key);
 
                     // Barring partner doesn't exist, these checks try to generate symmetrical
                     // Thicken values
@@ -1036,17 +1036,16 @@ namespace SubDivWrapper
                         {
                             // Take the minimum value of the two
                             double distanceFromSelected = symValue[0];
-                            if (distanceFromSelected > itr.Value[0])
+                            if (distanceFromSelected > entry.Value[0])
                             {
-                                float newValue = itr.Value[0];
-                                symValue[0] = newValue;
+                                symValue[0] = entry.Value[0];
                             }
                             else
                             {
-                                float[] itrValue;
-                                if (symmetryMap.TryGetValue(itr.Key, out itrValue))
+                                float[] entryValue;
+                                if (symmetryMap.TryGetValue(entry.Key, out entryValue))
                                 {
-                                    itrValue[0] = symValue[0];
+                                    entryValue[0] = symValue[0];
                                 }
                             }
                         }
@@ -1054,20 +1053,20 @@ namespace SubDivWrapper
                         {
                             // Partners missing from the map are added afterwards with the vertex's
                             // value. A partner that is reached twice would make the Add throw.
-                            tempList.Add(symVertexId, itr.Value[0]);
+                            missingPartners.Add(symVertexId, entry.Value[0]);
                         }
                     }
                 }
 
                 retProportion.Clear();
-                foreach (var itr in symmetryMap)
+                foreach (var entry in symmetryMap)
                 {
-                    retProportion.Add(itr.Key, itr.Value[0]);
+                    retProportion.Add(entry.Key, entry.Value[0]);
                 }
 
-                foreach (var itr in tempList)
+                foreach (var entry in missingPartners)
                 {
-                    retProportion.Add(itr.Key, itr.Value);
+                    retProportion.Add(entry.Key, entry.Value);
                 }
             }
             return retProportion;
@@ -1168,8 +1167,7 @@ namespace SubDivWrapper
                 int numEdges = subDivPtr->GetNumEdges();
                 int numFaces = subDivPtr->GetNumFaces();
 
-                bool success = false;
-                success = subDivPtr->CollapseEdge(firstEdgeId);
+                bool success = subDivPtr->CollapseEdge(firstEdgeId);
 
                 newData.Update(tracker, numFaces, numEdges, numVerts, GetWrapper(this), ref m_SubDivBodyWrapperData);
 
@@ -1273,13 +1271,13 @@ namespace SubDivWrapper
         public virtual IList<IList<ISelectedGeometry>> SelectGeometry(Direction iRayDirection, double iRayRadius, ICollection<Point3D> iRayOrigins, ICollection<IFace> iFaces, bool tightTolerance, double iMaxDist, bool iNeedUV)
         {
             List<IList<ISelectedGeometry>> ret = new List<IList<ISelectedGeometry>>();
-            foreach (var ele in iRayOrigins)
+            foreach (var origin in iRayOrigins)
             {
-                ILine ray = new Line(ele, iRayDirection);
-                var tmp = SelectGeometry(ray, iFaces, iMaxDist, iNeedUV);
-                if (null != tmp)
+                ILine ray = new Line(origin, iRayDirection);
+                var selected = SelectGeometry(ray, iFaces, iMaxDist, iNeedUV);
+                if (null != selected)
                 {
-                    ret.Add(tmp);
+                    ret.Add(selected);
                 }
             }
             return ret;
@@ -1388,9 +1386,7 @@ namespace SubDivWrapper
             foreach (var item in faceToValue)
             {
                 var face = (SubDivFaceWrapper)item.Key;
-                var value = item.Value;
-
-                face.m_NominalID = value;
+                face.m_NominalID = item.Value;
             }
             return true;
         }
@@ -1400,9 +1396,7 @@ namespace SubDivWrapper
             foreach (var item in edgeToValue)
             {
                 var edge = (SubDivEdgeWrapper)item.Key;
-                var value = item.Value;
-
-                edge.m_NominalID = value;
+                edge.m_NominalID = item.Value;
             }
             return true;
         }
@@ -1424,9 +1418,6 @@ namespace SubDivWrapper
         public virtual ICollection<IList<IEdge>> GetLaminarEdgeChains()
         {
             ICollection<IList<IEdge>> edgeChains = null;
-            IList<IEdge> chain = null;
-            IList<IEdge> chain2 = null;
-            List<IEdge> chain3 = null;
 
             if (!IsClosedBody)
             {
@@ -1445,8 +1436,7 @@ namespace SubDivWrapper
                         vertexDic.Add(edge.Start, startList);
                     }
 
-                    chain = startList;
-                    chain.Add(edge);
+                    startList.Add(edge);
 
                     List<IEdge> endList = null;
                     if (!vertexDic.TryGetValue(edge.End, out endList))
@@ -1455,18 +1445,17 @@ namespace SubDivWrapper
                         vertexDic.Add(edge.End, endList);
                     }
 
-                    chain2 = endList;
-                    chain2.Add(edge);
+                    endList.Add(edge);
                 }
 
                 // Find the next virgin edge
 
-                HashSet<IVertex> virginVertexSet = new HashSet<IVertex>();
+                HashSet<IVertex> visitedVertices = new HashSet<IVertex>();
                 // Each unvisited vertex starts a flood fill. The visited set stops any vertex from
                 // starting a second group.
                 foreach (var vertexPair in vertexDic)
                 {
-                    if (!virginVertexSet.Contains(vertexPair.Key))
+                    if (!visitedVertices.Contains(vertexPair.Key))
                     {
                         // And then find all the connected edges
                         HashSet<IVertex> foundVertexStack = new HashSet<IVertex>();
@@ -1478,21 +1467,21 @@ namespace SubDivWrapper
                             // Pick up a vertex from the stack in turn
                             IVertex vertex = foundVertexStack.FirstOrDefault();
                             foundVertexStack.Remove(vertex);
-                            virginVertexSet.Add(vertex);
+                            visitedVertices.Add(vertex);
 
-                            chain3 = null;
-                            if (vertexDic.TryGetValue(vertex, out chain3))
+                            List<IEdge> vertexEdges = null;
+                            if (vertexDic.TryGetValue(vertex, out vertexEdges))
                             {
-                                foreach (var edge in chain3)
+                                foreach (var edge in vertexEdges)
                                 {
                                     connectEdgeSet.Add(edge);
                                     // Add the two connected vertex of this edge to the stack for searching
-                                    if (!virginVertexSet.Contains(edge.Start))
+                                    if (!visitedVertices.Contains(edge.Start))
                                     {
                                         foundVertexStack.Add(edge.Start);
                                     }
 
-                                    if (!virginVertexSet.Contains(edge.End))
+                                    if (!visitedVertices.Contains(edge.End))
                                     {
                                         foundVertexStack.Add(edge.End);
                                     }
@@ -1502,8 +1491,7 @@ namespace SubDivWrapper
                         // There are edges found connect to the start vertex
                         if (connectEdgeSet.Count > 0)
                         {
-                            var ls = new List<IEdge>(connectEdgeSet);
-                            edgeChains.Add(ls);
+                            edgeChains.Add(new List<IEdge>(connectEdgeSet));
                         }
                     }
                 }
@@ -1516,13 +1504,13 @@ namespace SubDivWrapper
         /// </summary>
         public virtual ICollection<IEdge> GetLaminarEdges()
         {
-            List<IEdge> pairs = new List<IEdge>();
+            List<IEdge> laminarEdges = new List<IEdge>();
             foreach (var iedge in Edges)
             {
                 if (iedge.Faces.Count == 1)
-                    pairs.Add(iedge);
+                    laminarEdges.Add(iedge);
             }
-            return pairs;
+            return laminarEdges;
         }
 
         public virtual ICollection<ICollection<IFace>> GetInnerFaces()
@@ -2511,9 +2499,9 @@ namespace SubDivWrapper
                 }
 
                 // for each tool body collect its laminar edges in laminarEdgesList
-                foreach (var tool_body in tools)
+                foreach (var toolBody in tools)
                 {
-                    IBodyWithFacesInternal toolInternal = (IBodyWithFacesInternal)tool_body;
+                    IBodyWithFacesInternal toolInternal = (IBodyWithFacesInternal)toolBody;
                     if (!toolInternal.IsClosedBody)
                     {
                         var list = new List<IEdge>(toolInternal.GetLaminarEdges());
@@ -2666,24 +2654,24 @@ namespace SubDivWrapper
         {
             ISolidBody ret = null;
             List<IFace> facesList = new List<IFace>(faces);
-            ICollection<ISolidBody> all_bodies = ConvertToCAD(facesList, tracker, null, true);
+            ICollection<ISolidBody> convertedBodies = ConvertToCAD(facesList, tracker, null, true);
 
-            if (all_bodies.Count > 0)
+            if (convertedBodies.Count > 0)
             {
                 var bodiesList = new List<ISolidBody>();
 
                 //get the only body and make it as the target
                 //put the other bodies into tool collection
 
-                foreach (var itr in all_bodies)
+                foreach (var body in convertedBodies)
                 {
                     if (ret == null)
                     {
-                        ret = itr;
+                        ret = body;
                     }
                     else
                     {
-                        bodiesList.Add(itr);
+                        bodiesList.Add(body);
                     }
                 }
 
@@ -2714,15 +2702,15 @@ namespace SubDivWrapper
                 //get the only body and make it as the target
                 //put the other bodies into tool collection
 
-                foreach (var itr in allBodies)
+                foreach (var body in allBodies)
                 {
                     if (ret == null)
                     {
-                        ret = itr;
+                        ret = body;
                     }
                     else
                     {
-                        bodiesList.Add(itr);
+                        bodiesList.Add(body);
                     }
                 }
 
@@ -2962,10 +2950,7 @@ namespace SubDivWrapper
                     int faceIndex = 0;
                     foreach (IFace iface in newFacesList)
                     {
-                        int itr = faceIndex;
-                        ++faceIndex;
-
-                        copyTracker.OnCopyFace(facesList[itr], iface);
+                        copyTracker.OnCopyFace(facesList[faceIndex++], iface);
                     }
                 }
 
@@ -2994,12 +2979,10 @@ namespace SubDivWrapper
                     List<IEdge> edgesList = new List<IEdge>(Edges);
                     List<IEdge> newEdgesList = new List<IEdge>(subDivBodyWrapper.Edges);
 
-                    int vertIndex = 0;
+                    int edgeIndex = 0;
                     foreach (IEdge iedge in newEdgesList)
                     {
-                        int itr = vertIndex;
-                        ++vertIndex;
-                        copyEdgeTracker.OnCopyEdge(edgesList[itr], iedge);
+                        copyEdgeTracker.OnCopyEdge(edgesList[edgeIndex++], iedge);
                     }
                 }
 
