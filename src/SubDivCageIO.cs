@@ -15,10 +15,10 @@ internal static unsafe class SubDivCageIO
     internal const string CageHeader = "SubDivCage";
 
     /// <summary>
-    /// Reads a cage and fills meta1 with one label per face and meta2 with one per edge (null for
-    /// none). The reader is closed afterwards when close is true.
+    /// Reads a cage and fills faceLabels with one label per face and edgeLabels with one per edge
+    /// (null for none). The reader is closed afterwards when close is true.
     /// </summary>
-    internal static InternalBody ReadDataFromStream(StreamReader sr, bool close, List<string> meta1, List<string> meta2)
+    internal static InternalBody ReadDataFromStream(StreamReader sr, bool close, List<string> faceLabels, List<string> edgeLabels)
     {
         try
         {
@@ -42,7 +42,7 @@ internal static unsafe class SubDivCageIO
                 sizes[f] = int.Parse(line.Split(' ')[0]);
                 var w = line.Split(' ', sizes[f] + 2);
                 loops.AddRange(w.Skip(1).Take(sizes[f]).Select(int.Parse));
-                meta1.Add(w.Length > sizes[f] + 1 ? w[sizes[f] + 1] : null);
+                faceLabels.Add(w.Length > sizes[f] + 1 ? w[sizes[f] + 1] : null);
             }
             var edges = new int[2 * ne];
             var edgeCreases = new float[ne];
@@ -52,7 +52,7 @@ internal static unsafe class SubDivCageIO
                 edges[2 * e] = int.Parse(w[0]);
                 edges[2 * e + 1] = int.Parse(w[1]);
                 edgeCreases[e] = float.Parse(w[2], CultureInfo.InvariantCulture);
-                meta2.Add(w.Length > 3 ? w[3] : null);
+                edgeLabels.Add(w.Length > 3 ? w[3] : null);
             }
             Subdivision* sd = Subdivision.Create(xyz, sizes, loops.ToArray(), edges);
             for (int i = 0; i < nv; i++) sd->SetVertexCreaseFactor(i, creases[i]);

@@ -30,8 +30,8 @@ public class SubDivLoopWrapper : ILoop
         {
             // The loop reuses the face key, so each subdivision face has exactly one loop, which
             // is always reported as outer.
-            int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            return new Key<ILoop>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
+            int faceTag = ((IFace)m_subDivFace).Key.Value;
+            return new Key<ILoop>(faceTag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 
@@ -99,8 +99,8 @@ public class SubDivLoopWrapper : ILoop
     /// Returns an empty box and a default point rather than computed geometry; callers must not
     /// rely on these results.
     /// </summary>
-    public virtual Box GetBoundingBox(Matrix transf) { Box result = new Box(); return result; }
-    public virtual Point3D ProjectPoint(Point3D point) { Point3D result = new Point3D(); return result; }
+    public virtual Box GetBoundingBox(Matrix transf) { return new Box(); }
+    public virtual Point3D ProjectPoint(Point3D point) { return new Point3D(); }
     public virtual bool ContainsPoint(Point3D point) { return false; }
     public virtual bool TryGetExtremePoint(Direction dir1, Direction dir2, Direction dir3, ModelerBehavior modelerBehavior, ref Point3D extremePoint) { return false; }
     public virtual bool TryGetExtremePoint(Direction dir1, Direction dir2, Direction dir3, ref Point3D extremePoint) { return false; }
@@ -111,8 +111,8 @@ public class SubDivLoopWrapper : ILoop
     /// Matches the ILoop Key, so the loop's topology key equals the key of its face.
     /// </summary>
     Key<ITopology> ITopology.Key { get {
-            int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            return new Key<ITopology>(uniquetag, OblaLio.ModelerImplementation.UnmanagedCpp);
+            int faceTag = ((IFace)m_subDivFace).Key.Value;
+            return new Key<ITopology>(faceTag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 }
@@ -147,12 +147,12 @@ public class SubDivFinWrapper : IFin
     {
         get
         {
-            int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            int ownertag = ((IEdge)m_subDivEdge).Key.Value;
+            int faceTag = ((IFace)m_subDivFace).Key.Value;
+            int edgeTag = ((IEdge)m_subDivEdge).Key.Value;
             // The fin tag pairs the face tag with the edge tag (Cantor pairing), negated so that it
             // never equals a loop's tag, which is its face tag: distinct pairs give distinct tags.
-            int finToptag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
-            return new Key<ITopology>(finToptag, OblaLio.ModelerImplementation.UnmanagedCpp);
+            int finTag = -((faceTag + edgeTag) * (faceTag + edgeTag + 1) / 2 + edgeTag);
+            return new Key<ITopology>(finTag, OblaLio.ModelerImplementation.UnmanagedCpp);
         }
     }
 
@@ -180,9 +180,9 @@ public class SubDivFinWrapper : IFin
     /// Uses the same paired tag as the ITopology key, so both keys of a fin carry the same value.
     /// </summary>
     public virtual Key<IFin> Key { get {
-            int uniquetag = ((IFace)m_subDivFace).Key.Value;
-            int ownertag = ((IEdge)m_subDivEdge).Key.Value;
-            int finTag = -((uniquetag + ownertag) * (uniquetag + ownertag + 1) / 2 + ownertag);
+            int faceTag = ((IFace)m_subDivFace).Key.Value;
+            int edgeTag = ((IEdge)m_subDivEdge).Key.Value;
+            int finTag = -((faceTag + edgeTag) * (faceTag + edgeTag + 1) / 2 + edgeTag);
             return new Key<IFin>(finTag, OblaLio.ModelerImplementation.UnmanagedCpp);
         } 
     }

@@ -78,30 +78,30 @@ namespace OblaLio.Modeler
         /// </summary>
         internal static unsafe ISubDivBody LoadSubDivData(StreamReader sr)
         {
-            List<string> meta1 = new List<string>();
-            List<string> meta2 = new List<string>();
-            InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, true, meta1, meta2);
+            List<string> faceLabels = new List<string>();
+            List<string> edgeLabels = new List<string>();
+            InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, true, faceLabels, edgeLabels);
             // The constructor registers the wrapper with ib before any element wrapper is created
             // for it.
             var result = new SubDivBodyWrapper(ib);
             var data = ib.GetData();
             var sd = data.SubDiv();
-            // Face k is labelled with meta1[k], so meta1 must hold at least one entry per index of
-            // this loop, or the indexer throws.
+            // Face k is labelled with faceLabels[k], so faceLabels must hold at least one entry per
+            // index of this loop, or the indexer throws.
             for (int k = 0; k < SubDivCageIO.NumFaces(sd); k++)
             {
                 var sdf = new SubDivFaceWrapper(result);
                 data.AddItem(sdf, k);
-                ((IHasAttributes)sdf).SetAttribute(AttributeType.NominalID, meta1[k]);
+                ((IHasAttributes)sdf).SetAttribute(AttributeType.NominalID, faceLabels[k]);
             }
-            // Edge k is labelled with meta2[k], with the same rule as for faces: meta2 needs an
-            // entry for every index of this loop.
+            // Edge k is labelled with edgeLabels[k], with the same rule as for faces: edgeLabels needs
+            // an entry for every index of this loop.
             for (int k = 0; k < SubDivCageIO.NumEdges(sd); k++)
             {
 
                 var sde = new SubDivEdgeWrapper(result);
                 data.AddItem(sde, k);
-                ((IHasAttributes)sde).SetAttribute(AttributeType.NominalID, meta2[k]);
+                ((IHasAttributes)sde).SetAttribute(AttributeType.NominalID, edgeLabels[k]);
             }
             // Vertices get wrappers but no Label attribute.
             for (int k = 0; k < SubDivCageIO.NumVertices(sd); k++)
@@ -137,18 +137,18 @@ namespace OblaLio.Modeler
 
                     // GetValue throws SerializationException if "stream" is absent. The as cast
                     // yields null when the stored value is not a Stream.
-                    var str = info.GetValue("stream", typeof(System.IO.Stream)) as System.IO.Stream;
-                    if (str == null || !str.CanRead)
+                    var stream = info.GetValue("stream", typeof(System.IO.Stream)) as System.IO.Stream;
+                    if (stream == null || !stream.CanRead)
                         Debug.UnexpectedCase();
 
                     // The writer can leave the stream positioned after the cage data, so reading
                     // restarts at 0. The stream must therefore be seekable, and the cage data has
                     // to start at its beginning.
-                    str.Position = 0;
-                    var sr = new System.IO.StreamReader(str);
-                    List<string> meta1 = new List<string>();
-                    List<string> meta2 = new List<string>();
-                    InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, false, meta1, meta2);
+                    stream.Position = 0;
+                    var sr = new System.IO.StreamReader(stream);
+                    List<string> faceLabels = new List<string>();
+                    List<string> edgeLabels = new List<string>();
+                    InternalBody ib = SubDivCageIO.ReadDataFromStream(sr, false, faceLabels, edgeLabels);
                     // This constructor does not hand the body to the base constructor, so
                     // modelerBody is assigned here. It must be set before RegisterWrapper and
                     // before any wrapper below is built with this instance.
@@ -772,17 +772,17 @@ namespace OblaLio.Modeler
             // A Stream passed through StreamingContext.Context is used as the target. Otherwise a
             // new MemoryStream is created. Either way the stream object itself is stored, and
             // deserialization rewinds it to 0 before reading.
-            Stream str = context.Context as System.IO.Stream;
-            if (str==null)
+            Stream stream = context.Context as System.IO.Stream;
+            if (stream==null)
             {
-                str = new System.IO.MemoryStream();
+                stream = new System.IO.MemoryStream();
             }
 
-            ((ISubDivBodyInternal)modelerBody).SaveCageData(str);
+            ((ISubDivBodyInternal)modelerBody).SaveCageData(stream);
             // The key must match the "stream" read back by the serialization constructor, and it
             // must be the only value added, because that constructor checks for exactly one
             // member.
-            info.AddValue("stream", str);
+            info.AddValue("stream", stream);
         }
 
         /// <summary>
