@@ -36,21 +36,21 @@ class SymmetryComparer : IEqualityComparer<VertexWithSymmetryPlane>
         Point3D origin = v1.symmetryPlane.Origin;
         Direction normal = v1.symmetryPlane.Direction;
 
-        Vector3D tmp1 = pt1 - origin;
-        Vector3D tmp2 = pt2 - origin;
+        Vector3D fromOrigin1 = pt1 - origin;
+        Vector3D fromOrigin2 = pt2 - origin;
 
-        Double proj_pt1_onto_normal = OblaLio.Geometry.Vector.Dot(normal, tmp1);
-        Double proj_pt2_onto_normal = OblaLio.Geometry.Vector.Dot(normal, tmp2);
+        Double proj_pt1_onto_normal = OblaLio.Geometry.Vector.Dot(normal, fromOrigin1);
+        Double proj_pt2_onto_normal = OblaLio.Geometry.Vector.Dot(normal, fromOrigin2);
 
         // Removes the component along the normal, leaving the foot of the point on the plane. With
         // origin at zero and normal +Z, (1,2,5) and (1,2,-5) both project to (1,2,0).
-        Vector3D normalUV1 = normal * proj_pt1_onto_normal;
-        Point3D tmpPoint1 = pt1 - normalUV1;
+        Vector3D normalPart1 = normal * proj_pt1_onto_normal;
+        Point3D foot1 = pt1 - normalPart1;
 
-        Vector3D normalUV2 = normal * proj_pt2_onto_normal;
-        Point3D tmpPoint2 = pt2 - normalUV2;
+        Vector3D normalPart2 = normal * proj_pt2_onto_normal;
+        Point3D foot2 = pt2 - normalPart2;
 
-        Double distance = OblaLio.Geometry.Point3D.GetDistanceOfTwoPoints(tmpPoint1, tmpPoint2);
+        Double distance = OblaLio.Geometry.Point3D.GetDistanceOfTwoPoints(foot1, foot2);
         if (distance < OblaLio.Geometry.Accuracy.FitTolerance)
         {
             isEqual = true;
