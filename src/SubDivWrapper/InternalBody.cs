@@ -1448,7 +1448,7 @@ namespace SubDivWrapper
                     endList.Add(edge);
                 }
 
-                // Find the next virgin edge
+                // Find the next unvisited vertex
 
                 HashSet<IVertex> visitedVertices = new HashSet<IVertex>();
                 // Each unvisited vertex starts a flood fill. The visited set stops any vertex from
